@@ -1,0 +1,29 @@
+using UnityEngine;
+
+public class FPSDisplay : MonoBehaviour {
+	float deltaTime = 0.0f;
+
+	/// <summary>
+	/// An exponential moving average of frame time, taking 10% of each new frame.
+	/// </summary>
+	void Update() {
+		deltaTime += (Time.deltaTime - deltaTime) * 0.1f;
+	}
+
+	void OnGUI() {
+
+		int w = Screen.width, h = Screen.height;
+
+		GUIStyle style = new GUIStyle();
+
+		// The label sits 30 pixels above the bottom and is 2% of the screen height tall.
+		Rect rect = new Rect(0, Screen.height - 30, w, h * 2 / 100);
+		style.alignment = TextAnchor.UpperLeft;
+		style.fontSize = h * 2 / 100;
+		style.normal.textColor = new Color (0.0f, 0.0f, 0.5f, 1.0f);
+		float msec = deltaTime * 1000.0f;
+		float fps = 1.0f / deltaTime;
+		string text = string.Format("{0:0.0} ms ({1:0.} fps)", msec, fps);
+		GUI.Label(rect, text, style);
+	}
+}

@@ -1,0 +1,504 @@
+using System.Collections.Generic;
+using System.Collections;
+using UnityEngine;
+using UnityEngine.Networking;
+
+/// <summary>
+/// Server side of one match: numbers every outgoing message, buffers it for each player and keeps a
+/// history so a late joiner can replay the match from the start.
+/// </summary>
+public class ServerTable : MonoBehaviour, ITable
+{
+    [Header("Properties")]
+    public int id;  //id table
+    [Header("Parameters")]
+    public int pauseBetweenRounds = 3;
+    public int turnTimeout = 5;
+    public Rules rules;
+    public GameEngine gameEngine;
+
+    /// <summary>
+    /// Handle of the running turn countdown, kept so a confirmed turn can stop it.
+    /// </summary>
+    IEnumerator timeout;
+    RemotePlayer turnPlayer;
+    bool isTimeoutNotificationSent;
+    int leftTime;
+    /// <summary>
+    /// Last number handed out by GetMsgNo; the first message gets 1.
+    /// </summary>
+    int msgNo;
+    /// <summary>
+    /// Number of the client message the table expects next; 0 after a matching turn has been
+    /// accepted.
+    /// </summary>
+    int waitForMessageNo;
+    public OpenTable openTable;
+    public List<RegisteredMessage> history;
+    public List<RemotePlayer> remotePlayers = new List<RemotePlayer>();
+    /// <summary>
+    /// Player ids begin one above this start value, since GetNextPlayerId increments before
+    /// returning.
+    /// </summary>
+    int playerIdCounter = Const.PLAYER_ID_START_NUMBER;
+
+    [Header("Info")]
+    public int nPlayers;
+    public int nActivePlayers;
+    public int lifeMinutes;
+
+    //-----------------------------------------------------------------------
+    // start table
+    //-----------------------------------------------------------------------
+    public void StartTable(OpenTable _openTable)
+    {
+        openTable = _openTable;
+        openTable.SetServerTable(this);
+        // The history must exist before any registered message is sent, or SendRegistredMessage
+        // fails.
+        history = new List<RegisteredMessage>();
+        id = openTable.id;
+        name = openTable.name;
+        rules = openTable.rules;
+
+        // create players
+        foreach (JoinedPlayer joinedPlayer in openTable.joinedPlayers)
+        {
+            CreateRemotePlayer(joinedPlayer.conn, joinedPlayer.nickname);
+        }
+
+        // start game
+        gameEngine = gameObject.AddComponent<GameEngine>();
+        List<Player> players = new List<Player>();
+        foreach (RemotePlayer remotePlayer in remotePlayers)
+        {
+            players.Add(remotePlayer.player);
+        }
+        // Every table message from here on is numbered after the start message, so a late joiner's
+        // buffer can begin with it.
+        SendStartGame();
+        nPlayers = rules.nPlayers;
+
+        // Runs for the life of the table and ends it once it has lived past three hours.
+        StartCoroutine( CheckTableIsAlive() );
+    }
+
+    //-----------------------------------------------------------------------
+    // join active table
+    //-----------------------------------------------------------------------
+    public void JoinActiveTable(JoinedPlayer joinedPlayer)
+    {
+        // A late joiner gets a copy of the whole history, so it replays every message already
+        // sent, in order.
+        RemotePlayer remotePlayer = CreateRemotePlayer(joinedPlayer.conn, joinedPlayer.nickname);
+        remotePlayer.buffer = new List<RegisteredMessage>(history);
+
+        // Assumes the first history entry is the start-game message; an empty history or another
+        // first message type throws here.
+        ServerMessage.StartGame msgStartGame = (ServerMessage.StartGame)remotePlayer.buffer[0].message;
+        remotePlayer.buffer[0].message = msgStartGame;
+
+        remotePlayer.CheckBuffer();
+    }
+
+    /// <summary>
+    /// Every 60 seconds recounts players who have not left and adds one minute of life; after 181
+    /// ticks (just over three hours) the table is destroyed.
+    /// </summary>
+    IEnumerator CheckTableIsAlive()
+    {
+        bool isCheck = true;
+        while (isCheck)
+        {
+            yield return new WaitForSeconds(60);
+
+            int n = 0;
+            foreach (RemotePlayer remotePlayer in remotePlayers)
+            {
+                if (!remotePlayer.player.isLeave)
+                {
+                    n++;
+                }
+            }
+            nActivePlayers = n;
+            lifeMinutes++;
+            // The loop flag is never cleared, so the loop only stops when the table object goes
+            // away.
+            if (lifeMinutes >180)
+            {
+                MasterServer.instance.DestroyTable(this);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Ids come from a per-table counter, so ids are unique within one table only.
+    /// </summary>
+    int GetNextPlayerId()
+    {
+        playerIdCounter++;
+        return playerIdCounter;
+    }
+
+    //-----------------------------------------------------------------------
+    // create remote player
+    //-----------------------------------------------------------------------
+    public RemotePlayer CreateRemotePlayer(NetworkConnection conn, string nickname)
+    {
+        GameObject prefab = MasterServer.instance.remotePlayerPrefab;
+        GameObject go = Instantiate(prefab, transform);
+        RemotePlayer remotePlayer = go.GetComponent<RemotePlayer>();
+        go.name = nickname;
+        remotePlayer.Set(conn, GetNextPlayerId(), nickname, this);
+        remotePlayers.Add(remotePlayer);
+        return remotePlayer;
+    }
+
+    //-----------------------------------------------------------------------
+    // reconnect client
+    //-----------------------------------------------------------------------
+    public void ClientReconnect(NetworkConnection conn, int playerId)
+    {
+        GetRemotePlayer(playerId).conn = conn;
+    }
+
+    //-----------------------------------------------------------------------
+    // start round
+    //-----------------------------------------------------------------------
+    public void StartRound(List<Card> playPile)
+    {
+        ServerMessage.StartRound msg = new ServerMessage.StartRound();
+        msg.msgNo = GetMsgNo();
+        Card[] cards = new Card[playPile.Count];
+        // The pile is copied into an array before it is sent.
+        for(int i = 0; i < playPile.Count; i++)     // serializing problem - can't serialize lists
+        {
+            cards[i] = playPile[i];
+        }
+        msg.playPile = cards;
+        SendRegistredMessage(msg.msgNo, 110, msg);
+    }
+
+    //-----------------------------------------------------------------------
+    // set trump
+    //-----------------------------------------------------------------------
+    public void SetTrump(string _trump)
+    {
+        ServerMessage.SetTrump msg = new ServerMessage.SetTrump();
+        msg.msgNo = GetMsgNo();
+        msg.trump = _trump;
+        SendRegistredMessage(msg.msgNo, 115, msg);
+    }
+
+    //-----------------------------------------------------------------------
+    // check reshuffle
+    //-----------------------------------------------------------------------
+    public void CheckReshuffle()
+    {
+        if (rules.reshuffleSameSuit)
+        {
+            ServerMessage.EmptyWithNo msg = new ServerMessage.EmptyWithNo();
+            msg.msgNo = GetMsgNo();
+            SendRegistredMessage(msg.msgNo, 116, msg);
+        }
+    }
+
+    //-----------------------------------------------------------------------
+    // reshuffle by player demand
+    //-----------------------------------------------------------------------
+    public void PlayerDemandReshuffle(ClientMessage.DemandReshuffle msg)
+    {
+        ServerMessage.RecieveMessageConfirm confirm = new ServerMessage.RecieveMessageConfirm();
+        RemotePlayer player = GetRemotePlayer(msg.playerId);
+
+        // Only confirms receipt to the requesting player; nothing is broadcast here.
+        player.conn.Send(129, confirm);
+    }
+
+    //-----------------------------------------------------------------------
+    // reshuffle
+    //-----------------------------------------------------------------------
+    public void Reshuffle(Player initiator)
+    {
+        ServerMessage.Reshuffle msg = new ServerMessage.Reshuffle();
+        msg.msgNo = GetMsgNo();
+        SendRegistredMessage(msg.msgNo, 117, msg);
+    }
+
+    //-----------------------------------------------------------------------
+    // show card (need to show trump card if it is hidden)
+    //-----------------------------------------------------------------------
+    public void ShowCard(int playerId, int cardId)
+    {
+        Debug.Log("ShowCard");
+        ServerMessage.ShowCard msg = new ServerMessage.ShowCard();
+        msg.msgNo = GetMsgNo();
+        msg.playerId = playerId;
+        msg.cardId = cardId;
+        SendRegistredMessage(msg.msgNo, 118, msg);
+    }
+
+    //-----------------------------------------------------------------------
+    // set without trumps status
+    //-----------------------------------------------------------------------
+    public void SetStatusWithoutTrumps()
+    {
+        ServerMessage.EmptyWithNo msg = new ServerMessage.EmptyWithNo();
+        msg.msgNo = GetMsgNo();
+        SendRegistredMessage(msg.msgNo, 119, msg);
+    }
+
+    //-----------------------------------------------------------------------
+    // move
+    //-----------------------------------------------------------------------
+    public void Move(int sourcePileId, int cardId, int targetPileId)
+    {
+        ServerMessage.Move msg = new ServerMessage.Move();
+        msg.msgNo = GetMsgNo();
+        msg.sourcePileId = sourcePileId;
+        msg.cardId = cardId;
+        msg.targetPileId = targetPileId;
+        SendRegistredMessage(msg.msgNo, 111, msg);
+    }
+
+    //-----------------------------------------------------------------------
+    // defence
+    //-----------------------------------------------------------------------
+    public void Defence(int sourcePileId, int cardId, int address)
+    {
+        ServerMessage.Defence msg = new ServerMessage.Defence();
+        msg.msgNo = GetMsgNo();
+        msg.sourcePileId = sourcePileId;
+        msg.cardId = cardId;
+        msg.address = address;
+        SendRegistredMessage(msg.msgNo, 120, msg);
+    }
+
+    //-----------------------------------------------------------------------
+    // change state
+    //-----------------------------------------------------------------------
+    public void ChangeState(bool setPlayerActive, Player queue, State state, Player defender, bool isTransferAvailable)
+    {
+    }
+
+    //-----------------------------------------------------------------------
+    // get msg number
+    //-----------------------------------------------------------------------
+    int GetMsgNo()
+    {
+        msgNo++;
+        return msgNo;
+    }
+
+    //-----------------------------------------------------------------------
+    // count player timeout
+    //-----------------------------------------------------------------------
+    IEnumerator CountPlayerTimeout()
+    {
+        int turnTime = 0;
+        if (turnPlayer.timeoutCount >= 2)    // if third timeout
+        {
+            turnTime = 3;
+        }
+        else
+        {
+            // Example: turnTimeout 5 and bank 6 give 11 seconds.
+            turnTime = turnTimeout + turnPlayer.timeoutBank;
+        }
+
+        leftTime = turnTime;
+        // Counts down to 0 inclusive, so the loop lasts turnTime + 1 seconds.
+        while (leftTime >= 0)
+        {
+            // Sent at most once per countdown, as soon as 7 or fewer seconds are left (at once
+            // when the turn is shorter).
+            if (!isTimeoutNotificationSent && leftTime <= 7)  // left 7 second
+            {
+                isTimeoutNotificationSent = true;
+                ServerMessage.TimeoutCountdown msg = new ServerMessage.TimeoutCountdown();
+                msg.time = leftTime;
+                msg.msgNo = GetMsgNo();
+                SendRegistredMessage(msg.msgNo, 114, msg);
+            }
+
+            yield return new WaitForSeconds(1);
+
+            // Bank is spent only once the base time has run out. Example: turnTime 11, turnTimeout
+            // 5, so a second is taken from the bank for each tick where leftTime < 6.
+            if (turnTime - turnTimeout > leftTime)
+            {
+                turnPlayer.timeoutBank--;
+            }
+            leftTime--;
+        }
+
+        isTimeoutNotificationSent = false;
+        // The fourth timeout in a row removes the player; earlier ones let the engine play the
+        // timed-out turn.
+        turnPlayer.timeoutCount++;
+        if (turnPlayer.timeoutCount >= 4) // playerTable is leave by timeout
+        {
+            PlayerLeaveTable(turnPlayer, true);
+        }
+        else
+        {
+            gameEngine.PlayerTimeout();
+        }
+    }
+
+    //-----------------------------------------------------------------------
+    // convert player to remote player
+    //-----------------------------------------------------------------------
+    RemotePlayer GetRemotePlayer(Player player)
+    {
+        foreach (RemotePlayer remotePlayer in remotePlayers)
+        {
+            if (player == remotePlayer.player)
+            {
+                return remotePlayer;
+            }
+        }
+        return null;
+    }
+
+    //-----------------------------------------------------------------------
+    // end round
+    //-----------------------------------------------------------------------
+    public void EndRound(State state, Player playerDurak, bool isEpaulettes)
+    {
+    }
+
+    //-----------------------------------------------------------------------
+    // close table after end round
+    //-----------------------------------------------------------------------
+    IEnumerator CloseTable()
+    {
+        yield return new WaitForSeconds(30);
+        MasterServer.instance.DestroyTable(this);
+    }
+
+    //-----------------------------------------------------------------------
+    // start next round
+    //-----------------------------------------------------------------------
+    IEnumerator StartNextGame()
+    {
+        yield return new WaitForSeconds(5);
+        gameEngine.StartNextGame();
+    }
+
+    //-----------------------------------------------------------------------
+    // send registred message
+    //-----------------------------------------------------------------------
+    void SendRegistredMessage(int msgNo, short msgID, MessageBase msg)
+    {
+        Debug.Log("SendRegistredMessage " + msgNo + ", msgID = " + msgID);
+        RegisteredMessage rMsg = new RegisteredMessage(msgNo, msgID, msg);
+
+        foreach (RemotePlayer remotePlayer in remotePlayers)
+        {
+            remotePlayer.PutMessageInBuffer(rMsg);
+
+            // This runs once per player, so the history gets one copy of each message per player,
+            // not one.
+            history.Add(rMsg);
+        }
+    }
+
+    //-----------------------------------------------------------------------
+    // send start message
+    //-----------------------------------------------------------------------
+    void SendStartGame()
+    {
+    }
+
+    //-----------------------------------------------------------------------
+    // player turn
+    //-----------------------------------------------------------------------
+    public void PlayerTurn(ClientMessage.Turn msg)
+    {
+        ServerMessage.RecieveMessageConfirm confirmMsg = new ServerMessage.RecieveMessageConfirm();
+        RemotePlayer remotePlayer = GetRemotePlayer(msg.playerId);
+
+        Debug.Log("PlayerTurn, type = " + msg.type);
+        // The turn is accepted only when its number matches the expected one; otherwise the client
+        // is told it was not confirmed.
+        if (waitForMessageNo == msg.msgNo)
+        {
+            confirmMsg.isConfirmed = true;
+            waitForMessageNo = 0;
+
+            // Only the current turn player's confirmed move stops the countdown and resets its
+            // timeout streak.
+            if (remotePlayer == turnPlayer)
+            {
+                isTimeoutNotificationSent = false;
+                if (timeout != null)
+                {
+                    StopCoroutine(timeout);
+                }
+                remotePlayer.timeoutCount = 0;
+                // Each confirmed turn adds 3 seconds to the bank while it is 12 or less, so the
+                // bank tops out at 15.
+                if (remotePlayer.timeoutBank <=12)
+                {
+                    remotePlayer.timeoutBank += 3;
+                }
+            }
+        }
+        else
+        {
+            Debug.Log("Wrong msgNo!" + msg.msgNo);
+            confirmMsg.isConfirmed = false;
+        }
+
+        remotePlayer.conn.Send(129, confirmMsg);
+    }
+
+    //-----------------------------------------------------------------------
+    // get remote player
+    //-----------------------------------------------------------------------
+    public RemotePlayer GetRemotePlayer(int playerId)
+    {
+        return null;
+    }
+
+    //-----------------------------------------------------------------------
+    // get card by id
+    //-----------------------------------------------------------------------
+    Card GetPlayerCard(int cardId, Player player)
+    {
+        foreach (Card card in player.cards)
+        {
+            if (card.id == cardId)
+            {
+                return card;
+            }
+        }
+        return null;
+    }
+
+    //-----------------------------------------------------------------------
+    // player leave from table
+    //-----------------------------------------------------------------------
+    public void PlayerLeaveTable(int playerId)
+    {
+    }
+
+    void PlayerLeaveTable(RemotePlayer remotePlayer, bool isDisconnectByTimeout)
+    {
+    }
+
+    /// <summary>
+    /// The engine is updated before the removal notice is numbered and sent, so clients hear of it
+    /// after the engine state has changed.
+    /// </summary>
+    void RemovePlayer(int playerId)
+    {
+        gameEngine.RemovePlayerByTimeout();
+
+        ServerMessage.PlayerRemovedByTimeout msg = new ServerMessage.PlayerRemovedByTimeout();
+        msg.playerId = playerId;
+        msg.msgNo = GetMsgNo();
+        SendRegistredMessage(msg.msgNo, 128, msg);
+    }
+}
