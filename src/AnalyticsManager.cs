@@ -17,14 +17,14 @@ public class AnalyticsManager {
 		// Parameter names are the keys seen in the analytics data; renaming one splits the data.
 		customParameters.Add ("isSingle", isSingle);
 		customParameters.Add ("language", Application.systemLanguage);
-		customParameters.Add ("isLandscape", PlayerPrefsX.GetBool (Key.isLandscape));
+		customParameters.Add ("isLandscape", Tools.GetBoolPlayerPref (Key.isLandscape));
 		customParameters.Add ("sound", PlayerPrefs.GetInt (Key.sound));
-		customParameters.Add ("powerSaving", PlayerPrefsX.GetBool (Key.powerSaving));
+		customParameters.Add ("powerSaving", Tools.GetBoolPlayerPref (Key.powerSaving));
 		customParameters.Add ("animationSpeed", PlayerPrefs.GetInt (Key.animationSpeed));
 		customParameters.Add ("difficulty", PlayerPrefs.GetInt (Key.difficulty));
 		customParameters.Add ("sort", PlayerPrefs.GetInt (Key.sort));
-		customParameters.Add ("isAutoTurn", PlayerPrefsX.GetBool (Key.isAutoTurn));
-		customParameters.Add ("isAutoDefenceConfirm", PlayerPrefsX.GetBool (Key.isAutoDefenceConfirm));
+		customParameters.Add ("isAutoTurn", Tools.GetBoolPlayerPref (Key.isAutoTurn));
+		customParameters.Add ("isAutoDefenceConfirm", Tools.GetBoolPlayerPref (Key.isAutoDefenceConfirm));
 		Analytics.CustomEvent (eventName, customParameters);
 
 		string eventName2 = "rules";

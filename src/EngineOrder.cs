@@ -119,3 +119,53 @@ public class DefenceOrder
     address = _address;
   }
 }
+
+/// <summary>
+/// Seats are numbers in startPlayers. brokerMsgId is the id the engine expects back with the turn.
+/// </summary>
+public class ChangeStateOrder
+{
+  public bool setPlayerActive;
+  public State state;
+  public int queueSeatNo;
+  public int defenderSeatNo;
+  public bool isTransferAvailable;
+  public int brokerMsgId;
+
+  public ChangeStateOrder(bool _setPlayerActive, State _state, int _queueSeatNo, int _defenderSeatNo, bool _isTransferAvailable, int _brokerMsgId)
+  {
+    setPlayerActive = _setPlayerActive;
+    state = _state;
+    queueSeatNo = _queueSeatNo;
+    defenderSeatNo = _defenderSeatNo;
+    isTransferAvailable = _isTransferAvailable;
+    brokerMsgId = _brokerMsgId;
+  }
+}
+
+/// <summary>
+/// durakSeatNo is -1 for a draw.
+/// </summary>
+public class EndRoundOrder
+{
+  public State state;
+  public int durakSeatNo;
+  public bool isEpaulettes;
+
+  public EndRoundOrder(State _state, int _durakSeatNo, bool _isEpaulettes)
+  {
+    state = _state;
+    durakSeatNo = _durakSeatNo;
+    isEpaulettes = _isEpaulettes;
+  }
+}
+
+public class PlayerFinishedOrder
+{
+  public int seatNo;
+
+  public PlayerFinishedOrder(int _seatNo)
+  {
+    seatNo = _seatNo;
+  }
+}

@@ -132,7 +132,7 @@ public class Gameboard : PanelControl
         if (!gm.isSingle)
         {
             // Online games tell the server the player left before returning to the menu.
-            ClientManager.instance.SendLeaveTable(true);
+            StartCoroutine(GetComponent<ClientControl>().Leave());
         }
         
         GameManager.instance.OpenMainMenu();

@@ -44,7 +44,7 @@ public class HumanControl : MonoBehaviour, IPlayerControl {
         boardBroker = gm.boardBroker;        
 
         //Убираем кнопку взять во время режима подтверждения защиты
-        if ( PlayerPrefsX.GetBool(Key.isAutoDefenceConfirm))
+        if ( Tools.GetBoolPlayerPref(Key.isAutoDefenceConfirm))
         {
             buttonTake.GetComponent<CanvasGroup>().alpha = 0;
         }
@@ -68,7 +68,7 @@ public class HumanControl : MonoBehaviour, IPlayerControl {
     /// </summary>
     IEnumerator CheckAutoAtack()
     {
-        if (PlayerPrefsX.GetBool(Key.isAutoTurn))
+        if (Tools.GetBoolPlayerPref(Key.isAutoTurn))
         {
             if (!isAvailableHumanTurn())
             {
@@ -94,7 +94,7 @@ public class HumanControl : MonoBehaviour, IPlayerControl {
         brokerMsgId = _brokerMsgId;
         //Check quick turns
 
-        if ((table.state == State.ConfirmDefence) && PlayerPrefsX.GetBool(Key.isAutoDefenceConfirm))
+        if ((table.state == State.ConfirmDefence) && Tools.GetBoolPlayerPref(Key.isAutoDefenceConfirm))
         {
             boardBroker.BitoTurn( brokerMsgId);
 
@@ -222,7 +222,7 @@ public class HumanControl : MonoBehaviour, IPlayerControl {
         }
         else
         {
-            if ((table.state == State.Defence) && PlayerPrefsX.GetBool(Key.isAutoDefenceConfirm))
+            if ((table.state == State.Defence) && Tools.GetBoolPlayerPref(Key.isAutoDefenceConfirm))
             {
                 boardBroker.TakeTurn(brokerMsgId);
             }
@@ -246,7 +246,7 @@ public class HumanControl : MonoBehaviour, IPlayerControl {
             // hidden.
             if (GameState.isDefence(table.state))
             {
-                if (PlayerPrefsX.GetBool(Key.isAutoDefenceConfirm))
+                if (Tools.GetBoolPlayerPref(Key.isAutoDefenceConfirm))
                 {
                     if (table.state == State.Defence)
                     {
@@ -267,7 +267,7 @@ public class HumanControl : MonoBehaviour, IPlayerControl {
                 {
                     buttonBito.GetComponentInChildren<Text>().text = gm.localizationManager.GetLocalizedValue("gb_btnplay_done");
                 }
-                else if ((table.state == State.ConfirmDefence) && !PlayerPrefsX.GetBool(Key.isAutoDefenceConfirm))
+                else if ((table.state == State.ConfirmDefence) && !Tools.GetBoolPlayerPref(Key.isAutoDefenceConfirm))
                 {
                     buttonBito.GetComponentInChildren<Text>().text = gm.localizationManager.GetLocalizedValue("gb_btnplay_bito");
                 }

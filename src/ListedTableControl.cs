@@ -62,7 +62,7 @@ public class ListedTableControl : MyMonoBehaviour
 
     public void Join()
     {
-        ClientManager.instance.SendJoinTable(tableId, isDefault);
+        StartCoroutine(lobby.JoinRoom(new ListedRoom { id = tableId, rules = rules, isQuikTable = isDefault }, password));
         GameManager.instance.waitingPanel.Show(1, true);
     }
 }

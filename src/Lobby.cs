@@ -23,6 +23,7 @@ public class Lobby : PanelControl
     public GameObject lobbyFirstRun;
 
     public bool isAutoJoinDefault;
+    public bool isQuikTableJoined;
     public bool defaultIsCoverReturningTurn;
 
     private bool showPrivate;
@@ -342,6 +343,7 @@ public class Lobby : PanelControl
         else
         {
             CreateRoomResponse createRoomResponse = JsonUtility.FromJson<CreateRoomResponse>(request.downloadHandler.text);
+            isQuikTableJoined = false;
             OnJoinRoom(createRoomResponse.roomId, createRoomResponse.playerGuid, 0, rules);
         }
     }
@@ -371,6 +373,7 @@ public class Lobby : PanelControl
         else
         {
             JoinRoomResponse joinRoomResponse = JsonUtility.FromJson<JoinRoomResponse>(request.downloadHandler.text);
+            isQuikTableJoined = listedRoom.isQuikTable;
             OnJoinRoom(listedRoom.id, joinRoomResponse.playerGuid, joinRoomResponse.seatNo, listedRoom.rules);
         }
     }

@@ -78,8 +78,8 @@ public class MessageEndGame : MessageControl
         yield return new WaitForSeconds(0.01f);
         if (isGameContinue) { btnWatchMatch.gameObject.SetActive(true); } else { btnWatchMatch.gameObject.SetActive(false); }
         isActive = true;
-        // Next is hidden only in multiplayer when the client is not default.
-        if (!gm.isSingle && !ClientManager.instance.isDefault)
+        // Next is hidden only in multiplayer when the table joined is not the quick table.
+        if (!gm.isSingle && !gm.lobby.isQuikTableJoined)
         {
             btnNext.gameObject.SetActive(false);
         }
@@ -152,7 +152,7 @@ public class MessageEndGame : MessageControl
             //Помогаем базару корректно закрыть стол, удаляя стол через клиентмен
             if (isGameContinue)
             {
-                ClientManager.instance.SendLeaveTable(false);
+                StartCoroutine(gm.gameboard.GetComponent<ClientControl>().Leave());
             }
             GameManager.instance.mainMenuPanel.OnMultiplayerClick();
         }

@@ -65,14 +65,14 @@ public class RuleControl : MyMonoBehaviour
             //-----------------------------------------------------------------------
             // set settings
             //-----------------------------------------------------------------------
-            PlayerPrefsX.SetBool(Key.isLandscape, false);
+            Tools.SetBoolPlayerPref(Key.isLandscape, false);
             PlayerPrefs.SetInt(Key.sound, 2);
-            PlayerPrefsX.SetBool(Key.powerSaving, false);
+            Tools.SetBoolPlayerPref(Key.powerSaving, false);
             PlayerPrefs.SetInt(Key.animationSpeed, 1);
             PlayerPrefs.SetInt(Key.difficulty, 0);
             PlayerPrefs.SetInt(Key.sort, 3);
-            PlayerPrefsX.SetBool(Key.isAutoTurn, false);
-            PlayerPrefsX.SetBool(Key.isAutoDefenceConfirm, true);
+            Tools.SetBoolPlayerPref(Key.isAutoTurn, false);
+            Tools.SetBoolPlayerPref(Key.isAutoDefenceConfirm, true);
             PlayerPrefs.SetString(Key.playerName, gm.localizationManager.GetLocalizedValue(Key.player));
             PlayerPrefs.SetString(Key.botName1, gm.localizationManager.GetLocalizedValue(Key.flint));
             PlayerPrefs.SetString(Key.botName2, gm.localizationManager.GetLocalizedValue(Key.silver));
@@ -94,7 +94,7 @@ public class RuleControl : MyMonoBehaviour
 
             if (!PlayerPrefs.HasKey("FirstStart110"))
             {
-                PlayerPrefsX.SetBool(Key.isAutoDefenceConfirm, true);
+                Tools.SetBoolPlayerPref(Key.isAutoDefenceConfirm, true);
             }
 
             // first run message is shown for russian language only
