@@ -280,8 +280,8 @@ public class GameEngine : MonoBehaviour
         }
         SendOrder(102, 0, 0, "");
 
-        // First game, or no previous loser: the holder of the highest trump opens. If nobody holds
-        // a trump, cardId stays -1 and queue is not set in this branch.
+        // First game, or no previous loser: the holder of the lowest trump opens. If nobody holds a
+        // trump, cardId stays -1 and a random player opens.
         if (durak == null || durak.nickname == null)
         {
             if (trump != "")
@@ -293,8 +293,8 @@ public class GameEngine : MonoBehaviour
                     {
                         if (card.suit == trump)
                         {
-                            // Rank order is the position in Const.RANKS, so a higher index beats a
-                            // lower one.
+                            // Const.RANKS runs from the highest rank down, so a higher index is a
+                            // lower trump.
                             if (trumpCard == null || Array.IndexOf(Const.RANKS, card.rank) > Array.IndexOf(Const.RANKS, trumpCard.rank))
                             {
                                 trumpCard = card;
@@ -307,6 +307,10 @@ public class GameEngine : MonoBehaviour
                 if (trumpCard != null)
                 {
                     cardId = trumpCard.id;
+                }
+                else
+                {
+                    queue = players[random.Next(players.Count)];
                 }
                 SendOrder(104, 1, 1.5f, new ShowCardOrder(GetSeatNo(queue), cardId));
             }

@@ -25,7 +25,7 @@ public class MessageEndGame : MessageControl
     }
 
     /// <summary>
-    /// result - 1 Почетный победитель - 0 дурак - 2 ничья
+    /// result - 1 дурак - это игрок - 0 дурак другой игрок - 2 ничья
     /// durak - кто-то вышел и обозначенился как Дурак, но ему помочь не дали - игра должна притвориться завершенной, но по сути мы должны дождаться Таймаута
     /// </summary>
     public void ShowResult(int result, State state, Table _table, string durak, bool isEpaulettes)
@@ -33,19 +33,18 @@ public class MessageEndGame : MessageControl
         if (!isInitialized) { Initialize(); }
         gameObject.SetActive(true);
         table = _table;
-        if (result == 1) //Победа
+        if (result == 1) //Поражение
         {
             text.text = gm.localizationManager.GetLocalizedValue("gbf_gameover");
 
-            // A win plays the lose sound and records isWin false; losses and draws use the win
-            // path. Keep both calls in step when changing this.
+            // The player is the durak: the lose sound, and the game counts as not won.
             StartCoroutine(ShowMessage(false));
             SaveStatistics(table, false); 
 
         }
         else
         {
-            if (result == 0) //Поражение
+            if (result == 0) //Победа
                 text.text = durak + " " + gm.localizationManager.GetLocalizedValue("gbf_loser");
             else //Ничья
                 text.text = gm.localizationManager.GetLocalizedValue("gbf_draw");

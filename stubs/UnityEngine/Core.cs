@@ -54,6 +54,8 @@ namespace UnityEngine
     {
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
         [NonSerialized] internal bool isAsset;
+        [NonSerialized] internal readonly int screenId = ++lastScreenId;
+        static int lastScreenId;
         bool active = true;
 
         public GameObject() : this("New Game Object") { }

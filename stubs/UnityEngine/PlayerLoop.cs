@@ -31,6 +31,18 @@ namespace UnityEngine
             internal Invocation(string method, float time, float repeat) { this.method = method; this.time = time; this.repeat = repeat; }
         }
 
+        /// <summary>Unloads everything, as a new start of the player does.</summary>
+        public static void Reset()
+        {
+            foreach (GameObject go in AllObjects().ToList()) go.destroyed = true;
+            behaviours.Clear();
+            created.Clear();
+            destroyQueue.Clear();
+            keysDown.Clear();
+            isLoaded = quit = false;
+            PlayerPrefs.Reload();
+        }
+
         /// <summary>Keeps a game object out of the scene, as a prefab asset is.</summary>
         public static GameObject MakePrefab(GameObject go) { go.isAsset = true; return go; }
 
@@ -159,7 +171,7 @@ namespace UnityEngine
         public static void Play(TextReader input)
         {
             if (!isLoaded) LoadScene();
-            Frame();
+            Run(1);
             PrintScreen();
             string line;
             while (!quit && (line = input.ReadLine()) != null)
@@ -181,7 +193,7 @@ namespace UnityEngine
                 case "screen": PrintScreen(); return;
                 case "quit": quit = true; return;
                 case "wait": Run(float.Parse(words[1], CultureInfo.InvariantCulture)); return;
-                case "key": keysDown.Add((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); Frame(); return;
+                case "key": keysDown.Add((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); Frame(); Frame(); return;
             }
             GameObject target = FindObject(words[1]);
             if (target == null) throw new ArgumentException("no active object " + words[1]);
@@ -191,12 +203,13 @@ namespace UnityEngine
             else if (command == "drag") Drag(target, new Vector2(float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)));
             else throw new ArgumentException("unknown command " + command);
             Frame();
+            Frame();
         }
 
         public static GameObject FindObject(string key)
         {
             var active = AllObjects().Where(go => go.inScene && go.activeInHierarchy).ToList();
-            if (key.StartsWith("#")) return active.FirstOrDefault(go => "#" + go.GetInstanceID() == key);
+            if (key.StartsWith("#")) return active.FirstOrDefault(go => "#" + go.screenId == key);
             return active.FirstOrDefault(go => PathOf(go) == key)
                 ?? active.FirstOrDefault(go => PathOf(go).EndsWith("/" + key) || go.name == key);
         }
@@ -264,21 +277,29 @@ namespace UnityEngine
             output.Flush();
         }
 
-        static void Print(GameObject go, int depth, StringBuilder sb)
+        static void Print(GameObject go, int depth, StringBuilder sb, string prefix = null)
         {
             if (!go.activeSelf) return;
             var parts = new List<string>();
             foreach (Component c in go.components)
             {
                 if (c is Text text && text.enabled && text.text != "") parts.Add("\"" + text.text.Replace("\n", "\\n") + "\"");
-                else if (c is Image image && image.overrideSprite != null) parts.Add("[" + image.overrideSprite.name + "]");
+                else if (c is Image image && image.overrideSprite != null && image.color.a > 0) parts.Add("[" + image.overrideSprite.name + "]");
                 else if (c is Button button) parts.Add(button.interactable ? "<button>" : "<button off>");
                 else if (c is Toggle toggle) parts.Add(toggle.isOn ? "<x>" : "< >");
                 else if (c is InputField field) parts.Add("<input \"" + field.text + "\">");
                 else if (c is Dropdown dd) parts.Add("<choose " + dd.value + ": " + string.Join(" | ", dd.options.Select(o => o.text)) + ">");
                 else if (c is CanvasGroup g && g.alpha == 0) parts.Add("(transparent)");
             }
-            sb.Append(' ', depth * 2).Append('#').Append(go.GetInstanceID()).Append(' ').Append(go.name);
+            string line = prefix ?? new string(' ', depth * 2) + "#" + go.screenId + " ";
+            line += go.name;
+            // An object that shows nothing itself and holds one object is printed on that one's line.
+            if (parts.Count == 0 && go.transform.childCount == 1 && go.transform.GetChild(0).gameObject.activeSelf)
+            {
+                Print(go.transform.GetChild(0).gameObject, depth, sb, line + "/");
+                return;
+            }
+            sb.Append(line);
             if (parts.Count > 0) sb.Append(' ').Append(string.Join(" ", parts));
             sb.AppendLine();
             foreach (Transform child in go.transform) Print(child.gameObject, depth + 1, sb);

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+/// <summary>
+/// Starts the game client in this process as the README's start does, on its own PlayerPrefs
+/// file, and plays it by clicks as a person would.
+/// </summary>
+static class Client
+{
+    public static StringWriter screen = new StringWriter();
+
+    public static string NewPrefs()
+    {
+        return Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
+    }
+
+    public static GameManager Start(string prefs)
+    {
+        GameManager.instance = null;
+        PlayerLoop.Reset();
+        PlayerLoop.output = screen = new StringWriter();
+        Debug.log = TextWriter.Null;
+        PlayerPrefs.path = prefs;
+        ClientScene.Build();
+        PlayerLoop.LoadScene();
+        PlayerLoop.Run(1);
+        return GameManager.instance;
+    }
+
+    public static void Do(string command)
+    {
+        PlayerLoop.Execute(command);
+    }
+
+    /// <summary>Selects a card of the player's hand and plays it with a second click.</summary>
+    public static void Play(CardControl card)
+    {
+        PlayerLoop.Click(card.gameObject);
+        PlayerLoop.Click(card.gameObject);
+        PlayerLoop.Run(0.1f);
+    }
+
+    /// <summary>Runs game time until the player has the turn or the end message shows.</summary>
+    public static bool WaitForTurn(GameManager gm, float seconds = 60)
+    {
+        float until = Time.time + seconds;
+        while (Time.time < until)
+        {
+            if (gm.msgEndGame.isActive) return false;
+            if (gm.table.humanControl.isPlayerTurn && (gm.table.humanControl.buttonBito.interactable || gm.table.humanControl.buttonTake.interactable)) return true;
+            PlayerLoop.Run(0.2f);
+        }
+        throw new TimeoutException("the player never got the turn");
+    }
+
+    public static CardControl[] HandCards(GameManager gm)
+    {
+        return gm.hands[0].cardControls.ToArray();
+    }
+}
