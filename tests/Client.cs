@@ -21,7 +21,7 @@ static class Client
         GameManager.instance = null;
         PlayerLoop.Reset();
         PlayerLoop.output = screen = new StringWriter();
-        Debug.log = TextWriter.Null;
+        Debug.log = Environment.GetEnvironmentVariable("TEST_LOG") != null ? new StreamWriter(Environment.GetEnvironmentVariable("TEST_LOG")) { AutoFlush = true } : TextWriter.Null;
         PlayerPrefs.path = prefs;
         ClientScene.Build();
         PlayerLoop.LoadScene();

@@ -102,11 +102,13 @@ namespace UnityEngine
             Collect(this, list, includeInactive);
             return list.ToArray();
         }
+        // The object asked is searched even when its parent is hidden; below it, hidden objects
+        // are passed over unless includeInactive.
         static void Collect<T>(GameObject go, List<T> list, bool includeInactive)
         {
-            if (!includeInactive && !go.activeInHierarchy) return;
             list.AddRange(go.components.OfType<T>());
-            foreach (Transform child in go.transform) Collect(child.gameObject, list, includeInactive);
+            foreach (Transform child in go.transform)
+                if (includeInactive || child.gameObject.activeSelf) Collect(child.gameObject, list, includeInactive);
         }
         public T GetComponentInParent<T>()
         {
