@@ -1,0 +1,106 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The rules that Table checks for the player's cards, on a dealt two-player game whose table is
+/// laid out by hand.
+/// </summary>
+public class TableRulesTests
+{
+    readonly GameManager gm;
+    readonly Table table;
+
+    public TableRulesTests()
+    {
+        gm = Client.Start(Client.NewPrefs());
+        Client.Do("click FirstRun/BtnOk");
+        gm.ruleControl.rules.nPlayers = 2;
+        gm.ruleControl.SaveRuleSet(true);
+        Client.Do("click BtnPlay");
+        table = gm.table;
+        table.trump = "H";
+        foreach (CardSetControl set in new CardSetControl[] { table.atackSet, table.defSet, table.hands[1] }) set.ClearCards();
+        table.defender = table.hands[1];
+    }
+
+    Card Card(string index) { return Control(index).card; }
+    CardControl Control(string index) { return gm.gameboard.cardControlList.First(c => c.card.index == index); }
+
+    void Lay(CardSetControl set, params string[] indexes)
+    {
+        foreach (string index in indexes)
+        {
+            set.cardControls.Add(Control(index));
+            if (set == table.defSet) table.defSet.addresses.Add(table.defSet.addresses.Count);
+        }
+    }
+
+    [Fact]
+    public void HigherCardOfTheSuitOrATrumpBeats_SpadesOnlyBySpades()
+    {
+        Assert.True(table.isCardHigher(Card("7S"), Card("9S")));
+        Assert.False(table.isCardHigher(Card("9S"), Card("7S")));
+        Assert.False(table.isCardHigher(Card("7S"), Card("AC")));
+        Assert.True(table.isCardHigher(Card("AS"), Card("6H")));
+        Assert.False(table.isCardHigher(Card("6H"), Card("AS")));
+
+        table.rules.isSpadesBySpades = true;
+        Assert.False(table.isCardHigher(Card("7S"), Card("6H")));
+        Assert.True(table.isCardHigher(Card("7S"), Card("8S")));
+        Assert.True(table.isCardHigher(Card("7C"), Card("6H")));
+    }
+
+    [Fact]
+    public void AttackNeedsARankOnTheTableAndRoomInTheBout()
+    {
+        table.state = State.FirstAtack;
+        Assert.True(table.isCardMatchForAtack(Card("KD")));
+
+        Lay(table.atackSet, "7S");
+        Lay(table.defSet, "9S");
+        Lay(table.defender, "6C", "8C");
+        table.state = State.NextAtack;
+        Assert.True(table.isCardMatchForAtack(Card("7C")));
+        Assert.True(table.isCardMatchForAtack(Card("9D")));
+        Assert.False(table.isCardMatchForAtack(Card("TD")));
+
+        // Unbeaten cards may not outnumber the defender's hand.
+        Lay(table.atackSet, "7D", "7H");
+        Assert.False(table.isCardMatchForAtack(Card("7C")));
+
+        // Six cards at most, five in the first bout.
+        Lay(table.defender, "AC", "AD", "AH", "KC", "KH", "QC");
+        Lay(table.defSet, "8D", "8H");
+        Lay(table.atackSet, "9D", "9H");
+        Assert.False(table.isCardMatchForAtack(Card("9C")));
+        table.rules.firstDefendFiveCards = false;
+        Assert.True(table.isCardMatchForAtack(Card("9C")));
+        Lay(table.atackSet, "8S");
+        Assert.False(table.isCardMatchForAtack(Card("9C")));
+        table.rules.maxAtackSix = false;
+        Assert.True(table.isCardMatchForAtack(Card("9C")));
+    }
+
+    [Fact]
+    public void DefenceFindsTheFirstUnbeatenCard_TransferOnlyBeforeAnyDefence()
+    {
+        Lay(table.atackSet, "7S", "7C");
+        table.state = State.Defence;
+        Assert.Equal(1, table.isCardMatchForDef(Card("8C")));
+        Assert.Equal(0, table.isCardMatchForDef(Card("6H")));
+        Assert.Equal(-1, table.isCardMatchForDef(Card("6C")));
+
+        table.rules.isTransfer = true;
+        table.isTransferAvailable = true;
+        Assert.True(table.isCardMatchForTransfer(Card("7D")));
+        Assert.False(table.isCardMatchForTransfer(Card("8D")));
+        table.isTransferAvailable = false;
+        Assert.False(table.isCardMatchForTransfer(Card("7D")));
+        table.isTransferAvailable = true;
+        Lay(table.defSet, "8S");
+        Assert.False(table.isCardMatchForTransfer(Card("7D")));
+        Assert.Equal(1, table.isCardMatchForDef(Card("6H")));
+    }
+}
