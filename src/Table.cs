@@ -377,7 +377,7 @@ public class Table : MonoBehaviour
             return;
         }
         GetSetControl(sourcePileId).Move(control, GetSetControl(targetPileId));
-        gm.gameboard.SetNCardsInDeck(playPile.cardControls.Count + trumpPile.cardControls.Count);
+        gm.gameboard.SetNCardsInDeck(playPile.cardControls.Count);
     }
 
     public void Defence(int sourcePileId, int cardId, int address)
@@ -406,6 +406,7 @@ public class Table : MonoBehaviour
         {
             hand.ActivateSemafor(false);
             hand.ActivateState(false, false);
+            hand.HideScore();
         }
         queue.ActivateState(true, true);
         defender.ActivateState(true, false);

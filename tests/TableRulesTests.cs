@@ -103,4 +103,33 @@ public class TableRulesTests
         Assert.False(table.isCardMatchForTransfer(Card("7D")));
         Assert.Equal(1, table.isCardMatchForDef(Card("6H")));
     }
+
+    [Fact]
+    public void AHandOfOneSuitIsOfferedANewDeal_ABotTakesItUnlessTheSuitIsTrumps()
+    {
+        table.rules.reshuffleSameSuit = true;
+        foreach (Hand hand in table.hands) hand.ClearCards();
+        Lay(table.hands[0], "6C", "7C", "8C", "9C", "TC", "AH");
+        CardControl old = Control("6C");
+        table.CheckReshuffle();
+        Assert.True(gm.gameboard.dialogWindow.activeSelf);
+        Client.Do("click Dialog/BtnFirst");
+        PlayerLoop.Run(10);
+        Assert.True(old == null);
+
+        table.trump = "H";
+        foreach (Hand hand in table.hands) hand.ClearCards();
+        Lay(table.hands[1], "6H", "7H", "8H", "9H", "TH", "AC");
+        old = Control("6H");
+        table.CheckReshuffle();
+        PlayerLoop.Run(10);
+        Assert.False(old == null);
+        Assert.False(gm.gameboard.dialogWindow.activeSelf);
+
+        foreach (Hand hand in table.hands) hand.ClearCards();
+        Lay(table.hands[1], "6D", "7D", "8D", "9D", "TD", "AC");
+        table.CheckReshuffle();
+        PlayerLoop.Run(10);
+        Assert.True(old == null);
+    }
 }
