@@ -134,7 +134,8 @@ public static class ClientScene
         board.antiClickPanel = Make("AntiClick", t);
         board.antiClickPanel.SetActive(false);
         board.btnMainMenu = MakeButton("BtnMainMenu", t, "Menu", null, 60, 1240);
-        board.btnMainMenu.gameObject.AddComponent<PivotControl>();
+        PivotControl pivot = board.btnMainMenu.gameObject.AddComponent<PivotControl>();
+        pivot.verticalX = 0; pivot.verticalY = 1; pivot.horizontalX = 0; pivot.horizontalY = 0.5f;
         board.btnRestart = MakeButton("BtnRestart", t, "Restart", null, 660, 1240);
         board.btnRestart.image.color = Tools.ConvertColor(40, 40, 40, 255);
         board.exitConfirm = gm.exitConfirmationPanel = Confirm("ExitConfirm", t, "Leave the game?", out board.btnMainMenuConfirm);
@@ -328,7 +329,7 @@ public static class ClientScene
         return scroll.content;
     }
 
-    static GameObject Row(Transform parent, string rule, int verticalStrings = 1)
+    static GameObject Row(Transform parent, string rule, int verticalStrings = 2)
     {
         GameObject row = Make(rule, parent);
         HeightControl height = row.AddComponent<HeightControl>();
@@ -372,7 +373,7 @@ public static class ClientScene
 
     static void Switch<T>(Transform parent, string name, int minValue, int maxValue, int defaultValue) where T : RuleSwitch
     {
-        GameObject row = Row(parent, name, 2);
+        GameObject row = Row(parent, name, 3);
         T ruleSwitch = row.AddComponent<T>();
         ruleSwitch.minValue = minValue;
         ruleSwitch.maxValue = maxValue;
