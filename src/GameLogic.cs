@@ -209,7 +209,11 @@ public class GameEngine : MonoBehaviour
     public void StartNextGame()
     {
         Debug.Log("StartNextGame");
-        GameManager.instance.adMobManager.CheckShowInterstitialAd();
+        // Servers run the engine too; only the client has GameManager and its ads.
+        if (GameManager.instance != null)
+        {
+            GameManager.instance.adMobManager.CheckShowInterstitialAd();
+        }
         pauseTime = commonPause;
         players = new List<Player>();
         foreach (Player player in startPlayers)

@@ -369,6 +369,9 @@ public class Lobby : PanelControl
         if (request.isNetworkError || request.isHttpError)
         {
             Debug.Log(request.error);
+            // The join panel stays open; a refused password is shown there.
+            gm.waitingPanel.Deactivate();
+            gm.joinRoomControl.wrongPassword.SetActive(request.responseCode == 403);
         }
         else
         {

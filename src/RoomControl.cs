@@ -54,7 +54,55 @@ public class RoomControl : MyMonoBehaviour
         gm.joinRoomControl.Show(this);
     }
 
+    /// <summary>
+    /// Lists the room's rules that differ from the player's, with the room's value.
+    /// </summary>
     private void CompareRules()
     {
+        compareText = "";
+        compareResult = 0;
+        Rules local = gm.ruleControl.rules;
+        Rules room = listedRoom.rules;
+        Compare(Key.nPlayers, local.nPlayers - 2, room.nPlayers - 2);
+        Compare(Key.deckSize, local.deckSise, room.deckSise);
+        Compare(Key.isTransfer, local.isTransfer, room.isTransfer);
+        Compare(Key.firstTurnNotTransfer, local.firstTurnNotTransfer, room.firstTurnNotTransfer);
+        Compare(Key.izPodDuraka, local.izPodDuraka, room.izPodDuraka);
+        Compare(Key.attackOnlyNeighbors, local.attackOnlyNeighbors, room.attackOnlyNeighbors);
+        Compare(Key.isSpadesBySpades, local.isSpadesBySpades, room.isSpadesBySpades);
+        Compare(Key.ifTrumpIsSpade, local.ifTrumpIsSpade, room.ifTrumpIsSpade);
+        Compare(Key.isTrumpDiamonds, local.isTrumpDiamonds, room.isTrumpDiamonds);
+        Compare(Key.reshuffleSameSuit, local.reshuffleSameSuit, room.reshuffleSameSuit);
+        Compare(Key.firstDefendFiveCards, local.firstDefendFiveCards, room.firstDefendFiveCards);
+        Compare(Key.maxAtackSix, local.maxAtackSix, room.maxAtackSix);
+        Compare(Key.noAtackIfPlayerTake, local.noAtackIfPlayerTake, room.noAtackIfPlayerTake);
+        Compare(Key.equallyEndDistribution, local.equallyEndDistribution, room.equallyEndDistribution);
+    }
+
+    // A dropdown rule shows the room's option as the settings name it.
+    void Compare(string key, int localParameter, int roomParameter)
+    {
+        if (localParameter != roomParameter)
+        {
+            SumCompare(key, gm.localizationManager.GetLocalizedValue(key + "V" + roomParameter));
+        }
+    }
+
+    void Compare(string key, bool localParameter, bool roomParameter)
+    {
+        if (localParameter != roomParameter)
+        {
+            SumCompare(key, gm.localizationManager.GetLocalizedValue(roomParameter ? "lbj_yes" : "lbj_no"));
+        }
+    }
+
+    void SumCompare(string key, string roomParameter)
+    {
+        if (compareText != "")
+        {
+            compareText = compareText + "\n";
+        }
+        compareText = compareText + gm.localizationManager.GetLocalizedValue(key) + ": <color=yellow>" + roomParameter + "</color>";
+        compareResult++;
     }
 }

@@ -252,6 +252,8 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get { return true; } }
+        // Game time runs faster than the clock, so a frame waits for the network to answer.
+        internal virtual void WaitForCompletion() { }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -270,7 +272,7 @@ namespace UnityEngine
         internal bool Ready()
         {
             if (waitingOn is Coroutine c) return c.done;
-            if (waitingOn is AsyncOperation op) return op.isDone;
+            if (waitingOn is AsyncOperation op) { op.WaitForCompletion(); return op.isDone; }
             if (waitingOn is WaitForSeconds) return Time.time >= resumeTime - 1e-4f;
             return Time.frameCount >= resumeFrame;
         }

@@ -24,6 +24,7 @@ namespace UnityEngine.Networking
         internal Task task;
         internal Action finish;
         bool finished;
+        internal override void WaitForCompletion() { task.Wait(TimeSpan.FromSeconds(15)); }
         public override bool isDone
         {
             get

@@ -291,15 +291,15 @@ namespace UnityEngine
                 else if (c is Dropdown dd) parts.Add("<choose " + dd.value + ": " + string.Join(" | ", dd.options.Select(o => o.text)) + ">");
                 else if (c is CanvasGroup g && g.alpha == 0) parts.Add("(transparent)");
             }
-            string line = prefix ?? new string(' ', depth * 2) + "#" + go.screenId + " ";
-            line += go.name;
-            // An object that shows nothing itself and holds one object is printed on that one's line.
+            string line = (prefix ?? "") + go.name;
+            // An object that shows nothing itself and holds one object is printed on that one's
+            // line, with the id of the last.
             if (parts.Count == 0 && go.transform.childCount == 1 && go.transform.GetChild(0).gameObject.activeSelf)
             {
                 Print(go.transform.GetChild(0).gameObject, depth, sb, line + "/");
                 return;
             }
-            sb.Append(line);
+            sb.Append(' ', depth * 2).Append('#').Append(go.screenId).Append(' ').Append(line);
             if (parts.Count > 0) sb.Append(' ').Append(string.Join(" ", parts));
             sb.AppendLine();
             foreach (Transform child in go.transform) Print(child.gameObject, depth + 1, sb);
