@@ -57,6 +57,14 @@ public class OnlineTests : System.IDisposable
     [Fact]
     public void LobbyConnectsListsRoomsAndJoinsWithThePassword_VersionAndConnectionErrorsShow()
     {
+        Client.Do("click BtnQuickGame");
+        PlayerLoop.Run(2);
+        Room quick = server.rooms.First(r => r.isQuikTable);
+        Assert.Equal(new[] { "Anna" }, quick.seats.Select(s => s.nickname));
+        Assert.StartsWith("Waiting for opponents\n1/4", gm.waitingPanel.text.text);
+        Client.Do("click Waiting/BtnCancel");
+        Assert.True(quick.seats[0].isLeave);
+
         Client.Do("click BtnMultiplayer");
         Assert.StartsWith("Connecting to the server", gm.waitingPanel.text.text);
         Assert.False(gm.waitingPanel.panel.activeSelf);
