@@ -38,4 +38,5 @@ public class Const
   public static int HEIGHT_OF_DROPDOWN_OPTION = 50;
   
   public static string SITE_ADDRESS = "http://localhost:62277/api/";
+  public static string SMTP_ADDRESS = "smtp.yandex.ru";
 }

@@ -42,7 +42,7 @@ public class ReportPanel : PanelControl {
         // address typed by the player, separated by blank lines.
         mail.Body = inputField.text + "\n\n" + JsonUtility.ToJson(GameManager.instance.ruleControl.GetRuleSet()) + "\n\n" + emailInputField.text;
 
-        SmtpClient smtpServer = new SmtpClient("smtp.yandex.ru");
+        SmtpClient smtpServer = new SmtpClient(Const.SMTP_ADDRESS);
         smtpServer.Credentials = new NetworkCredential("report@studio.example", "SMTP_PASSWORD");
         smtpServer.EnableSsl = true;
         // This send is synchronous, so the success text and closing happen only after it returns.

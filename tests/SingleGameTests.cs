@@ -5,7 +5,7 @@ using Xunit;
 
 public class SingleGameTests
 {
-    static GameManager StartWithRules(string prefs, int nPlayers, bool isTransfer)
+    internal static GameManager StartWithRules(string prefs, int nPlayers, bool isTransfer)
     {
         GameManager gm = Client.Start(prefs);
         if (gm.firstRunPanel.panel.activeSelf) Client.Do("click FirstRun/BtnOk");
@@ -22,7 +22,7 @@ public class SingleGameTests
     /// defends by click and once by drag, transfers when it can; attacks with a card that may go,
     /// first trying one that may not, and passes.
     /// </summary>
-    static void PlayToEnd(GameManager gm, HashSet<string> done)
+    internal static void PlayToEnd(GameManager gm, HashSet<string> done)
     {
         while (Client.WaitForTurn(gm, 300))
         {

@@ -262,8 +262,9 @@ public static class ClientScene
         report.emailInputField = Input("Email", report.transform);
         report.btnSend = MakeButton("BtnSend", report.transform, "Send");
         MakeButton("BtnBack", report.transform, "Back", report.Close);
-        report.sendResultPanel = Make("Result", report.transform);
+        report.sendResultPanel = Make("ReportResult", canvas);
         report.sendResultText = Label("Text", report.sendResultPanel.transform);
+        MakeButton("BtnOk", report.sendResultPanel.transform, "OK", () => report.sendResultPanel.SetActive(false));
         report.sendResultPanel.SetActive(false);
     }
 

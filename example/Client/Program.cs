@@ -6,6 +6,8 @@ public static class Program
 {
     public static void Main()
     {
+        // The error report's mail server; SMTP_ADDRESS=localhost points it at the stand-in.
+        Const.SMTP_ADDRESS = Environment.GetEnvironmentVariable("SMTP_ADDRESS") ?? Const.SMTP_ADDRESS;
         ClientScene.Build();
         PlayerLoop.Play(Console.In);
     }
