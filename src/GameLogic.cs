@@ -893,8 +893,24 @@ public class GameEngine : MonoBehaviour
     ////////////////////////
     //Local functions
 
+    /// <summary>
+    /// Plays a timed-out turn: the defender takes or confirms, an empty table gets the attacker's
+    /// first card, anything else passes.
+    /// </summary>
     public void PlayerTimeout()
     {
+        if (state == State.Defence)
+        {
+            GameTurnTake(expectedMsgId);
+        }
+        else if (state == State.FirstAtack && attackPile.cards.Count == 0)
+        {
+            GameTurnAtack(queue.cards[0].id, expectedMsgId);
+        }
+        else
+        {
+            GameTurnBito(expectedMsgId);
+        }
     }
 
     public void RemovePlayerByTimeout()

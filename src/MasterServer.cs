@@ -45,6 +45,7 @@ public class MasterServer : NetworkManager
         btnStop.GetComponent<Button>().onClick.AddListener(OnStop);
         StartMaster();
         QualitySettings.vSyncCount = 2;
+        InvokeRepeating("RefreshInfo", 0, 1);
     }
 
     void RefreshInfo()

@@ -18,6 +18,8 @@ public class RemotePlayer : MonoBehaviour {
 	public void Set(NetworkConnection connection, 
 					int id, string nickname, ITable table) {
 		conn = connection;
+		player = new Player();
+		player.Set(id, nickname);
 		timeoutBank = 10;
 		timeoutCount = 0;
 		InvokeRepeating("CheckBuffer", 1, 1);

@@ -7,7 +7,7 @@ using UnityEngine.Networking;
 /// Server side of one match: numbers every outgoing message, buffers it for each player and keeps a
 /// history so a late joiner can replay the match from the start.
 /// </summary>
-public class ServerTable : MonoBehaviour, ITable
+public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
 {
     [Header("Properties")]
     public int id;  //id table
@@ -33,6 +33,10 @@ public class ServerTable : MonoBehaviour, ITable
     /// accepted.
     /// </summary>
     int waitForMessageNo;
+    /// <summary>
+    /// The engine's id for the turn it waits for, handed back with the player's turn.
+    /// </summary>
+    int brokerMsgId;
     public OpenTable openTable;
     public List<RegisteredMessage> history;
     public List<RemotePlayer> remotePlayers = new List<RemotePlayer>();
@@ -77,6 +81,7 @@ public class ServerTable : MonoBehaviour, ITable
         // Every table message from here on is numbered after the start message, so a late joiner's
         // buffer can begin with it.
         SendStartGame();
+        gameEngine.StartGame(players.ConvertAll(player => player.nickname).ToArray(), rules, this, Const.PAUSE_MIDDLE);
         nPlayers = rules.nPlayers;
 
         // Runs for the life of the table and ends it once it has lived past three hours.
@@ -160,6 +165,36 @@ public class ServerTable : MonoBehaviour, ITable
     public void ClientReconnect(NetworkConnection conn, int playerId)
     {
         GetRemotePlayer(playerId).conn = conn;
+    }
+
+    //-----------------------------------------------------------------------
+    // engine orders: seats are indexes in remotePlayers
+    //-----------------------------------------------------------------------
+    public void AddOrder(EngineOrder engineOrder)
+    {
+        object order = engineOrder.order;
+        switch (engineOrder.type)
+        {
+            case EngineOrder.StartRoundId: StartRound(((StartRoundOrder)order).playPile); break;
+            case EngineOrder.SetTrumpId: SetTrump(((SetTrumpOrder)order).trump); break;
+            case EngineOrder.CheckReshuffleId: CheckReshuffle(); break;
+            case EngineOrder.ReshuffleId: Reshuffle(GetSeatPlayer(((ReshuffleOrder)order).initiatorSeatNo)); break;
+            case EngineOrder.ShowCardId: ShowCard(GetSeatPlayer(((ShowCardOrder)order).seatNo).id, ((ShowCardOrder)order).cardId); break;
+            case EngineOrder.SetStatusWithoutTrumpsId: SetStatusWithoutTrumps(); break;
+            case EngineOrder.MoveId: Move(((MoveOrder)order).sourcePileId, ((MoveOrder)order).cardId, ((MoveOrder)order).targetPileId); break;
+            case EngineOrder.DefenceId: Defence(((DefenceOrder)order).sourcePileId, ((DefenceOrder)order).cardId, ((DefenceOrder)order).address); break;
+            case EngineOrder.ChangeStateId:
+                ChangeStateOrder changeState = (ChangeStateOrder)order;
+                brokerMsgId = changeState.brokerMsgId;
+                ChangeState(changeState.setPlayerActive, GetSeatPlayer(changeState.queueSeatNo), changeState.state, GetSeatPlayer(changeState.defenderSeatNo), changeState.isTransferAvailable);
+                break;
+            case EngineOrder.EndRoundId: EndRound(((EndRoundOrder)order).state, GetSeatPlayer(((EndRoundOrder)order).durakSeatNo), ((EndRoundOrder)order).isEpaulettes); break;
+        }
+    }
+
+    Player GetSeatPlayer(int seatNo)
+    {
+        return seatNo < 0 ? null : remotePlayers[seatNo].player;
     }
 
     //-----------------------------------------------------------------------
@@ -279,6 +314,27 @@ public class ServerTable : MonoBehaviour, ITable
     //-----------------------------------------------------------------------
     public void ChangeState(bool setPlayerActive, Player queue, State state, Player defender, bool isTransferAvailable)
     {
+        ServerMessage.ChangeState msg = new ServerMessage.ChangeState();
+        msg.msgNo = GetMsgNo();
+        msg.isPlayerActive = setPlayerActive;
+        msg.queuePlayerId = queue.id;
+        msg.gameState = (int)state;
+        msg.defenderId = defender.id;
+        msg.isTransferAvailable = isTransferAvailable;
+        SendRegistredMessage(msg.msgNo, ServerMessage.ChangeStateId, msg);
+
+        // The player whose move it is answers with this message's number within the countdown.
+        if (setPlayerActive)
+        {
+            waitForMessageNo = msg.msgNo;
+            turnPlayer = GetRemotePlayer(GameState.isDefence(state) ? defender : queue);
+            if (timeout != null)
+            {
+                StopCoroutine(timeout);
+            }
+            timeout = CountPlayerTimeout();
+            StartCoroutine(timeout);
+        }
     }
 
     //-----------------------------------------------------------------------
@@ -366,6 +422,25 @@ public class ServerTable : MonoBehaviour, ITable
     //-----------------------------------------------------------------------
     public void EndRound(State state, Player playerDurak, bool isEpaulettes)
     {
+        ServerMessage.EndRound msg = new ServerMessage.EndRound();
+        msg.msgNo = GetMsgNo();
+        msg.durakId = playerDurak == null ? -1 : playerDurak.id;
+        msg.state = (int)state;
+        msg.isEpaulettes = isEpaulettes;
+        SendRegistredMessage(msg.msgNo, ServerMessage.EndRoundId, msg);
+        if (timeout != null)
+        {
+            StopCoroutine(timeout);
+        }
+        // A finished game deals again at the table; a table its opponents left closes.
+        if (state == State.EndOfGame)
+        {
+            StartCoroutine(StartNextGame());
+        }
+        else
+        {
+            StartCoroutine(CloseTable());
+        }
     }
 
     //-----------------------------------------------------------------------
@@ -397,18 +472,32 @@ public class ServerTable : MonoBehaviour, ITable
         foreach (RemotePlayer remotePlayer in remotePlayers)
         {
             remotePlayer.PutMessageInBuffer(rMsg);
-
-            // This runs once per player, so the history gets one copy of each message per player,
-            // not one.
-            history.Add(rMsg);
         }
+        history.Add(rMsg);
     }
 
     //-----------------------------------------------------------------------
     // send start message
     //-----------------------------------------------------------------------
+    /// <summary>
+    /// Each player gets the start with its own id; the history keeps one copy for late joiners.
+    /// </summary>
     void SendStartGame()
     {
+        int startMsgNo = GetMsgNo();
+        RegisteredMessage rMsg = null;
+        foreach (RemotePlayer remotePlayer in remotePlayers)
+        {
+            ServerMessage.StartGame msg = new ServerMessage.StartGame();
+            msg.msgNo = startMsgNo;
+            msg.playerId = remotePlayer.player.id;
+            msg.rules = JsonUtility.ToJson(rules);
+            msg.playersId = remotePlayers.ConvertAll(player => player.player.id).ToArray();
+            msg.playerNames = remotePlayers.ConvertAll(player => player.player.nickname).ToArray();
+            rMsg = new RegisteredMessage(startMsgNo, ServerMessage.StartGameId, msg);
+            remotePlayer.PutMessageInBuffer(rMsg);
+        }
+        history.Add(rMsg);
     }
 
     //-----------------------------------------------------------------------
@@ -452,6 +541,10 @@ public class ServerTable : MonoBehaviour, ITable
         }
 
         remotePlayer.conn.Send(129, confirmMsg);
+        if (confirmMsg.isConfirmed)
+        {
+            HandTurnToEngine(msg);
+        }
     }
 
     //-----------------------------------------------------------------------
@@ -459,7 +552,22 @@ public class ServerTable : MonoBehaviour, ITable
     //-----------------------------------------------------------------------
     public RemotePlayer GetRemotePlayer(int playerId)
     {
-        return null;
+        return remotePlayers.Find(remotePlayer => remotePlayer.player.id == playerId);
+    }
+
+    /// <summary>
+    /// Turn types are the TurnCommand ids: pass, take, attack, transfer, defend.
+    /// </summary>
+    void HandTurnToEngine(ClientMessage.Turn msg)
+    {
+        switch (msg.type)
+        {
+            case TurnCommand.bitoTurnId: gameEngine.GameTurnBito(brokerMsgId); break;
+            case TurnCommand.takeTurnId: gameEngine.GameTurnTake(brokerMsgId); break;
+            case TurnCommand.atackTurnId: gameEngine.GameTurnAtack(msg.cardID, brokerMsgId); break;
+            case TurnCommand.transferTurnId: gameEngine.GameTurnTransfer(msg.cardID, brokerMsgId); break;
+            case TurnCommand.defendTurnId: gameEngine.Defence(msg.cardID, msg.address, brokerMsgId); break;
+        }
     }
 
     //-----------------------------------------------------------------------
@@ -482,10 +590,24 @@ public class ServerTable : MonoBehaviour, ITable
     //-----------------------------------------------------------------------
     public void PlayerLeaveTable(int playerId)
     {
+        PlayerLeaveTable(GetRemotePlayer(playerId), false);
     }
 
+    /// <summary>
+    /// The player is told with LeaveConfirm and its messages stop; its turns time out and the
+    /// engine plays them. A removal by timeout is its turn, which the engine plays at once.
+    /// </summary>
     void PlayerLeaveTable(RemotePlayer remotePlayer, bool isDisconnectByTimeout)
     {
+        remotePlayer.player.isLeave = true;
+        ServerMessage.LeaveConfirm msg = new ServerMessage.LeaveConfirm();
+        msg.isDisconnectByTimeout = isDisconnectByTimeout;
+        remotePlayer.conn.Send(ServerMessage.LeaveConfirmId, msg);
+        remotePlayer.StopMessage();
+        if (isDisconnectByTimeout)
+        {
+            RemovePlayer(remotePlayer.player.id);
+        }
     }
 
     /// <summary>

@@ -184,6 +184,33 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// For a server: frames run on the clock, and commands are read beside them; `wait` only
+        /// lets the clock run. Ends on quit or Application.Quit, not at the end of the input.
+        /// </summary>
+        public static void PlayRealTime(TextReader input)
+        {
+            if (!isLoaded) LoadScene();
+            var lines = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            new System.Threading.Thread(() => { string l; while ((l = input.ReadLine()) != null) lines.Enqueue(l); }) { IsBackground = true }.Start();
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            double busyUntil = 0;
+            while (!quit)
+            {
+                Frame();
+                while (!quit && clock.Elapsed.TotalSeconds >= busyUntil && lines.TryDequeue(out string line))
+                {
+                    line = line.Trim();
+                    if (line == "" || line.StartsWith("#")) continue;
+                    output.WriteLine("> " + line);
+                    if (line.StartsWith("wait ")) { busyUntil = clock.Elapsed.TotalSeconds + double.Parse(line.Substring(5), CultureInfo.InvariantCulture); continue; }
+                    try { Execute(line); } catch (Exception e) { output.WriteLine("! " + e.Message); }
+                }
+                double next = Time.frameCount * (double)Time.deltaTime - clock.Elapsed.TotalSeconds;
+                if (next > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(next));
+            }
+        }
+
         public static void Execute(string line)
         {
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
