@@ -14,7 +14,7 @@ public class EngineRulesTests : IOrderReceiver
 
     public EngineRulesTests() { Client.Start(Client.NewPrefs()); }
 
-    public void AddOrder(EngineOrder engineOrder) { orders.Add(engineOrder); }
+    void IOrderReceiver.AddOrder(EngineOrder engineOrder) { orders.Add(engineOrder); }
 
     T Last<T>() { return orders.Select(o => o.order).OfType<T>().Last(); }
     int Id() { return Last<ChangeStateOrder>().brokerMsgId; }

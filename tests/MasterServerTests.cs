@@ -79,7 +79,7 @@ public class MasterServerTests : System.IDisposable
         UnetClient.RunUntil(() => creator.All<ServerMessage.TableState>(ServerMessage.TableStateId).Any(t => t.nActivePlayers == 3), creator);
         creator.received.Clear();
         third.Send(ClientMessage.CancelTableJoiningId, new ClientMessage.CancelTableJoining { tableId = joined.tableId });
-        Assert.Equal(2, creator.Wait<ServerMessage.TableState>(ServerMessage.TableStateId, second, third).nActivePlayers);
+        UnetClient.RunUntil(() => creator.All<ServerMessage.TableState>(ServerMessage.TableStateId).Any(t => t.nActivePlayers == 2), creator, second, third);
         creator.Send(ClientMessage.StartCustomGameId, new ClientMessage.StartCustomGame { tableId = joined.tableId });
         foreach (UnetClient client in new[] { creator, second })
             Assert.Equal(new[] { "Anna", "Boris" }, client.Wait<ServerMessage.StartGame>(ServerMessage.StartGameId, creator, second).playerNames);
