@@ -16,6 +16,15 @@ static class Client
         return Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
     }
 
+    public static int FreePort()
+    {
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+
     public static GameManager Start(string prefs)
     {
         GameManager.instance = null;

@@ -10,7 +10,7 @@ using Xunit;
 public class MasterServerTests : System.IDisposable
 {
     readonly MasterServer master;
-    readonly int port = FreePort();
+    readonly int port = Client.FreePort();
     readonly List<UnetClient> clients = new List<UnetClient>();
 
     public MasterServerTests()
@@ -28,15 +28,6 @@ public class MasterServerTests : System.IDisposable
     {
         foreach (UnetClient client in clients) client.Close();
         master.StopServer();
-    }
-
-    static int FreePort()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
     }
 
     UnetClient Connect(float version, int toPort = 0)
@@ -87,7 +78,7 @@ public class MasterServerTests : System.IDisposable
         PlayerLoop.Run(1);
         Assert.Contains("Active Tables = 1", master.info.text);
 
-        int newPort = FreePort();
+        int newPort = Client.FreePort();
         PlayerLoop.Execute("type Port " + newPort);
         PlayerLoop.Execute("click BtnRestart");
         PlayerLoop.Run(1);

@@ -20,7 +20,7 @@ public class OnlineTests : System.IDisposable
 
     public OnlineTests()
     {
-        int port = FreePort();
+        int port = Client.FreePort();
         server = new GameServer(port, 1.0f);
         server.Start();
         site = Const.SITE_ADDRESS = "http://localhost:" + port + "/api/";
@@ -30,15 +30,6 @@ public class OnlineTests : System.IDisposable
     }
 
     public void Dispose() { server.Stop(); }
-
-    static int FreePort()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
-    }
 
     string Post(string path, object request)
     {
@@ -105,7 +96,7 @@ public class OnlineTests : System.IDisposable
         Application.version = "1.0";
         Client.Do("click Waiting/BtnCancel");
 
-        Const.SITE_ADDRESS = "http://localhost:" + FreePort() + "/api/";
+        Const.SITE_ADDRESS = "http://localhost:" + Client.FreePort() + "/api/";
         Client.Do("click BtnMultiplayer");
         PlayerLoop.Run(3);
         Assert.Equal("No Internet connection or server is not responding", gm.waitingPanel.text.text);
