@@ -111,7 +111,6 @@ public class Table : MonoBehaviour
             hand.isGameOver = false;
             hand.ActivateSemafor(false);
             hand.ActivateState(false, false);
-            hand.ClearCards();
         }
     }
 
