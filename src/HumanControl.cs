@@ -119,12 +119,12 @@ public class HumanControl : MonoBehaviour, IPlayerControl {
     }
 
     /// <summary>
-    /// An empty table (Sleep) allows any card; follow-up attacks need a rank already on the table
+    /// An empty table (FirstAtack) allows any card; follow-up attacks need a rank already on the table
     /// in either row. Other states allow none.
     /// </summary>
     public bool isCardMatchForAtack(Card card)
     {
-        if (table.state == State.Sleep)
+        if (table.state == State.FirstAtack)
         {
             return true;
         }
@@ -171,8 +171,8 @@ public class HumanControl : MonoBehaviour, IPlayerControl {
     {
         Debug.Log("SetPlayerTurn");
         isPlayerTurn = true;
-        // Buttons stay off while the table is in Sleep.
-        if (table.state != State.Sleep)
+        // Buttons stay off while the table is empty (FirstAtack).
+        if (table.state != State.FirstAtack)
         {
             //Не запихивать ТУТ
             EnableButtonPlay();

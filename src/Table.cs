@@ -102,11 +102,17 @@ public class Table : MonoBehaviour
         return n;
     }
 
+    /// <summary>
+    /// Empties the seats and ends every seat's pending turn, so no move of the last deal reaches
+    /// the next one.
+    /// </summary>
     public void ClearHands()
     {
+        humanControl.UnsetPlayerTurn();
         foreach (Hand hand in hands)
         {
             hand.HideScore();
+            ((MonoBehaviour)hand.iPlayerControl).StopAllCoroutines();
             hand.Unset();
             hand.isGameOver = false;
             hand.ActivateSemafor(false);

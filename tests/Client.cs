@@ -58,7 +58,8 @@ static class Client
         while (Time.time < until)
         {
             if (gm.msgEndGame.isActive) return false;
-            if (gm.table.humanControl.isPlayerTurn && (gm.table.humanControl.buttonBito.interactable || gm.table.humanControl.buttonTake.interactable)) return true;
+            // On an empty table the player's turn shows no button: a card opens it.
+            if (gm.table.humanControl.isPlayerTurn && (gm.table.state == State.FirstAtack || gm.table.humanControl.buttonBito.interactable || gm.table.humanControl.buttonTake.interactable)) return true;
             PlayerLoop.Run(0.2f);
         }
         throw new TimeoutException("the player never got the turn");

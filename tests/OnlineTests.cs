@@ -157,7 +157,7 @@ public class OnlineTests : System.IDisposable
             PlayerLoop.Run(0.3f);
             seenPeerCard |= gm.atackSet.cardControls.Any(c => peerCards.Contains(c.card.id));
             Table table = gm.table;
-            if (!table.humanControl.isPlayerTurn || !gm.gameboard.buttonBito.interactable) continue;
+            if (!table.humanControl.isPlayerTurn || !gm.gameboard.buttonBito.interactable && table.state != State.FirstAtack) continue;
             CardControl[] cards = Client.HandCards(gm);
             if (!refused && table.state == State.FirstAtack && table.atackSet.cardControls.Count == 0)
             {

@@ -36,10 +36,26 @@ public class ResumeTests
 
         Client.Do("click BtnRestart");
         Client.Do("click RestartConfirm/BtnYes");
+        // The player's turn of the old deal ends with it.
+        PlayerLoop.Run(0.1f);
+        Assert.False(gm.table.humanControl.isPlayerTurn || gm.table.humanControl.buttonBito.interactable);
         PlayerLoop.Run(10);
         Assert.Equal(36, gm.gameboard.cardControlList.Count(c => c != null));
         Assert.Equal(Const.N_DEAL_CARDS, gm.hands[0].cardControls.Count);
         Assert.Equal(3, gm.hands.Count(h => h.cardControls.Count > 0));
         Assert.NotEqual(saved, Layout(gm));
+
+        // Restarts as soon as a seat has the turn, a bot's move pending or the player's: no move of
+        // the old deal reaches the new one.
+        for (int i = 0; i < 8; i++)
+        {
+            while (gm.table.state == State.Sleep) PlayerLoop.Run(0.02f);
+            Client.Do("click BtnRestart");
+            Client.Do("click RestartConfirm/BtnYes");
+            PlayerLoop.Run(3);
+            Snapshot snapshot = gm.gameEngine.GetSnapshot();
+            Pile[] piles = { snapshot.discardPile, snapshot.playPile, snapshot.trumpPile, snapshot.attackPile, snapshot.defPile };
+            Assert.Equal(36, piles.Concat(snapshot.startPlayers).Sum(p => p.cards.Count));
+        }
     }
 }

@@ -84,6 +84,8 @@ public class SettingsTests
     {
         Client.Do("click BtnPlay");
         Assert.Equal(60, Application.targetFrameRate);
+        RectTransform status = (RectTransform)gm.statusLine.transform;
+        Assert.Equal(400, status.offsetMin.y, 3);
         Color normal = gm.gameboard.btnMainMenu.image.color;
         Client.Do("key Escape");
         Client.Do("click ExitConfirm/BtnYes");
@@ -99,6 +101,15 @@ public class SettingsTests
         Assert.Equal(new Vector2(0, 0.5f), ((RectTransform)gm.gameboard.btnMainMenu.transform).pivot);
         HeightControl row = gm.settingsPanel.GetComponentsInChildren<HeightControl>(true).First(h => h.name == Key.sort);
         Assert.Equal(60, ((RectTransform)row.transform).sizeDelta.y);
+        // The status line keeps its top edge in landscape and its bottom edge in portrait.
+        Assert.Equal(-300, status.offsetMax.y, 3);
+        foreach (bool isLandscape in new[] { false, true, false })
+        {
+            Client.Do("click BtnSettings");
+            Client.Do("click s_islandscape/Toggle");
+            Client.Do("click BtnOk");
+            Assert.Equal(isLandscape ? -300 : 400, isLandscape ? status.offsetMax.y : status.offsetMin.y, 3);
+        }
 
         Client.Do("click BtnPlay");
         Assert.Equal(30, Application.targetFrameRate);

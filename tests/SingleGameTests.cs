@@ -59,6 +59,8 @@ public class SingleGameTests
             }
             else
             {
+                // An empty table is opened with a card: Pass stays off.
+                Assert.False(before == 0 && table.humanControl.buttonBito.interactable);
                 CardControl attack = cards.FirstOrDefault(c => table.isCardMatchForAtack(c.card));
                 CardControl wrong = cards.FirstOrDefault(c => !table.isCardMatchForAtack(c.card));
                 if (wrong != null && before > 0 && !done.Contains("refused"))
@@ -81,11 +83,12 @@ public class SingleGameTests
     }
 
     [Theory]
-    [InlineData(2, true, new[] { "attack", "defence", "drag", "take", "pass", "refused", "transfer" })]
-    [InlineData(4, false, new[] { "attack", "defence", "take", "pass" })]
-    public void GamesAgainstBotsRunToTheEndMessage(int nPlayers, bool isTransfer, string[] required)
+    [InlineData(2, true, true, new[] { "attack", "defence", "drag", "take", "pass", "refused", "transfer" })]
+    [InlineData(4, false, false, new[] { "attack", "defence", "take", "pass" })]
+    public void GamesAgainstBotsRunToTheEndMessage(int nPlayers, bool isTransfer, bool isAutoTurn, string[] required)
     {
         GameManager gm = StartWithRules(Client.NewPrefs(), nPlayers, isTransfer);
+        Tools.SetBoolPlayerPref(Key.isAutoTurn, isAutoTurn);
         Client.Do("click BtnPlay");
         Assert.Equal(nPlayers, gm.hands.Count(h => h.isSeatOccupied));
 

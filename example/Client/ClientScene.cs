@@ -182,6 +182,10 @@ public static class ClientScene
 
         gm.statusLine = Make("StatusLine", t, 360, 420).AddComponent<StatusLine>();
         gm.statusLine.gameObject.AddComponent<CanvasGroup>().alpha = 0;
+        // The pivot sits on the edge that PositionControl pins: the bottom in portrait, the top in
+        // landscape.
+        pivot = gm.statusLine.gameObject.AddComponent<PivotControl>();
+        pivot.verticalX = 0.5f; pivot.verticalY = 0; pivot.horizontalX = 0.5f; pivot.horizontalY = 1;
         PositionControl position = gm.statusLine.gameObject.AddComponent<PositionControl>();
         position.portraitOffsetMinY = 400; position.landscapeOffsetMaxY = -300; position.height = 60;
         Label("Text", gm.statusLine.transform);
