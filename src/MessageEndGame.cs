@@ -144,15 +144,13 @@ public class MessageEndGame : MessageControl
 
         GameManager.instance.OpenMainMenu();
 
-        // Leaving multiplayer while the game still runs tells the server to drop this player from
-        // the table.
+        // Leaving multiplayer tells the server to drop this player from the table, and ends this
+        // room's ClientControl so the next room gets its own; this message is inactive by now, so
+        // the board runs the leave.
         if (!gm.isSingle)
         {
             //Помогаем базару корректно закрыть стол, удаляя стол через клиентмен
-            if (isGameContinue)
-            {
-                StartCoroutine(gm.gameboard.GetComponent<ClientControl>().Leave());
-            }
+            gm.gameboard.StartCoroutine(gm.gameboard.GetComponent<ClientControl>().Leave());
             GameManager.instance.mainMenuPanel.OnMultiplayerClick();
         }
 

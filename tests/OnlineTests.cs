@@ -55,6 +55,8 @@ public class OnlineTests : System.IDisposable
         Assert.StartsWith("Waiting for opponents\n1/4", gm.waitingPanel.text.text);
         Client.Do("click Waiting/BtnCancel");
         Assert.True(quick.seats[0].isLeave);
+        // A seat left before the start is free again.
+        Assert.Equal(0, JsonUtility.FromJson<JoinRoomResponse>(Post("lobby/joinroom", new JoinRoomRequest(quick.id, "", "Peer"))).seatNo);
 
         Client.Do("click BtnMultiplayer");
         Assert.StartsWith("Connecting to the server", gm.waitingPanel.text.text);
@@ -62,7 +64,7 @@ public class OnlineTests : System.IDisposable
         Assert.Equal(new[] { "Quick game" }, RoomNames());
 
         Rules rules = DefaultRules.Get();
-        rules.nPlayers = 2;
+        rules.nPlayers = 3;
         rules.isTransfer = true;
         CreateRoomResponse room = CreateRoom("Peer's table", "secret", rules);
         PlayerLoop.Run(3.5f);
@@ -72,7 +74,7 @@ public class OnlineTests : System.IDisposable
 
         PlayerLoop.Click(gm.lobby.roomControls[1].transform.GetChild(0).gameObject);
         Assert.Equal(gm.joinRoomControl, gm.activePanels[0]);
-        Assert.Equal("Players: <color=yellow>2</color>\nTransfer: <color=yellow>yes</color>", gm.joinRoomControl.differenceMessage.text);
+        Assert.Equal("Players: <color=yellow>3</color>\nTransfer: <color=yellow>yes</color>", gm.joinRoomControl.differenceMessage.text);
         Client.Do("type JoinRoom/Password wrong");
         Client.Do("click JoinRoom/BtnOk");
         Assert.True(gm.joinRoomControl.wrongPassword.activeSelf);
@@ -81,10 +83,16 @@ public class OnlineTests : System.IDisposable
         PlayerLoop.Run(3);
         Assert.Equal(new[] { "Peer", "Anna" }, server.rooms.First(r => r.id == room.roomId).seats.Select(s => s.nickname));
         Assert.Equal("Anna", gm.hands[0].nickname);
-        Assert.Equal("Peer", gm.hands[1].nickname);
+        Assert.Equal("Peer", gm.hands[2].nickname);
+        // The lobby's checks and polling end once the table is entered: the wait goes on, and a new
+        // room does not reach the lobby's list.
+        CreateRoom("Later table", "", rules);
+        PlayerLoop.Run(5);
+        Assert.True(gm.waitingPanel.panel.activeSelf);
+        Assert.StartsWith("Waiting for opponents\n2/3", gm.waitingPanel.text.text);
+        Assert.DoesNotContain("Later table", gm.lobby.roomControls.Select(r => r.listedRoom.name));
 
-        Client.Do("click BtnMainMenu");
-        Client.Do("click ExitConfirm/BtnYes");
+        Client.Do("click Waiting/BtnCancel");
         PlayerLoop.Run(1);
         Assert.True(server.rooms.First(r => r.id == room.roomId).seats[1].isLeave);
         Client.Do("click BtnMultiplayer");
@@ -112,9 +120,8 @@ public class OnlineTests : System.IDisposable
     {
         int seatNo = room.seats.IndexOf(peer);
         GameEngine engine = room.engine;
-        Message last = room.messages.LastOrDefault(m => m.code == EngineOrder.ChangeStateId);
-        if (last == null || engine.state == State.EndOfGame || engine.state == State.EndOfGameOppLeave) return -1;
-        ChangeStateOrder turn = JsonUtility.FromJson<ChangeStateOrder>(JsonUtility.FromJson<EngineOrderMessage>(last.message).order);
+        ChangeStateOrder turn = LastTurn(room);
+        if (turn == null || engine.state == State.EndOfGame || engine.state == State.EndOfGameOppLeave) return -1;
         bool isDefence = GameState.isDefence(turn.state);
         if ((isDefence ? turn.defenderSeatNo : turn.queueSeatNo) != seatNo) return -1;
         short type = TurnCommand.bitoTurnId;
@@ -137,6 +144,12 @@ public class OnlineTests : System.IDisposable
         return type == TurnCommand.atackTurnId ? cardId : -1;
     }
 
+    static ChangeStateOrder LastTurn(Room room)
+    {
+        Message last = room.messages.LastOrDefault(m => m.code == EngineOrder.ChangeStateId);
+        return last == null ? null : JsonUtility.FromJson<ChangeStateOrder>(JsonUtility.FromJson<EngineOrderMessage>(last.message).order);
+    }
+
     [Fact]
     public void TwoPlayersPlayAWholeGame_ATurnTheServerRefusesIsUndone_LeavingTellsTheServer()
     {
@@ -157,7 +170,7 @@ public class OnlineTests : System.IDisposable
             PlayerLoop.Run(0.3f);
             seenPeerCard |= gm.atackSet.cardControls.Any(c => peerCards.Contains(c.card.id));
             Table table = gm.table;
-            if (!table.humanControl.isPlayerTurn || !gm.gameboard.buttonBito.interactable && table.state != State.FirstAtack) continue;
+            if (!IsPlayerTurn()) continue;
             CardControl[] cards = Client.HandCards(gm);
             if (!refused && table.state == State.FirstAtack && table.atackSet.cardControls.Count == 0)
             {
@@ -169,21 +182,71 @@ public class OnlineTests : System.IDisposable
                 Assert.True(table.humanControl.isPlayerTurn);
                 refused = true;
             }
-            CardControl defence = cards.FirstOrDefault(c => table.isCardMatchForDef(c.card) >= 0);
-            CardControl attack = cards.FirstOrDefault(c => table.isCardMatchForAtack(c.card));
-            if (table.state == State.Defence && defence != null) Client.Play(defence);
-            else if (!GameState.isDefence(table.state) && attack != null && table.atackSet.cardControls.Count == 0) Client.Play(attack);
-            else Client.Do("click BtnBito");
+            PlayerTurn();
         }
         Assert.True(gm.msgEndGame.isActive);
         Assert.True(refused);
         Assert.True(seenPeerCard);
         Assert.Equal(State.EndOfGame, room.engine.state);
         Assert.Equal(1, PlayerPrefs.GetInt("statMultiGames2"));
+        // The last turn's seat may not move once the game is over.
+        ChangeStateOrder lastTurn = LastTurn(room);
+        int lastSeatNo = GameState.isDefence(lastTurn.state) ? lastTurn.defenderSeatNo : lastTurn.queueSeatNo;
+        Assert.Null(Post("room/turn", new TurnCommand(room.id, room.seats[lastSeatNo].guid, TurnCommand.bitoTurnId, lastTurn.brokerMsgId, 0, 0)));
 
         Post("room/leave", new LeaveRequest(room.id, room.seats[0].guid));
         PlayerLoop.Run(2);
         Assert.False(gm.hands[1].isSeatOccupied);
+
+        // Main menu on the end message ends the finished room's ClientControl. In the room the player
+        // creates next, every turn is accepted and the leave reaches it.
+        Client.Do("click MsgEndGame/BtnMainMenu");
+        PlayerLoop.Run(1);
+        Assert.Empty(gm.gameboard.GetComponents<ClientControl>());
+        gm.ruleControl.rules.nPlayers = 2;
+        gm.ruleControl.SaveRuleSet(true);
+        Client.Do("click BtnCreate");
+        Client.Do("click CreateRoom/BtnStart");
+        PlayerLoop.Run(1);
+        Room next = server.rooms.Last();
+        Assert.StartsWith("Waiting for opponents\n1/2", gm.waitingPanel.text.text);
+        Post("lobby/joinroom", new JoinRoomRequest(next.id, "", "Peer2"));
+        int accepted = 0;
+        for (float end = Time.time + 120; accepted < 4 && Time.time < end; PlayerLoop.Run(0.3f))
+        {
+            PeerTurn(next, next.seats[1]);
+            if (!IsPlayerTurn()) continue;
+            int turns = next.messages.Count(m => m.code == EngineOrder.ChangeStateId);
+            PlayerTurn();
+            PlayerLoop.Run(1);
+            Assert.True(next.messages.Count(m => m.code == EngineOrder.ChangeStateId) > turns);
+            accepted++;
+        }
+        Assert.Equal(4, accepted);
+        Client.Do("click BtnMainMenu");
+        Client.Do("click ExitConfirm/BtnYes");
+        PlayerLoop.Run(1);
+        Assert.True(next.seats[0].isLeave);
+    }
+
+    bool IsPlayerTurn()
+    {
+        return gm.table.humanControl.isPlayerTurn && (gm.gameboard.buttonBito.interactable || gm.table.state == State.FirstAtack);
+    }
+
+    /// <summary>
+    /// The player beats an attack card when it can, opens an empty table and passes or takes
+    /// otherwise.
+    /// </summary>
+    void PlayerTurn()
+    {
+        Table table = gm.table;
+        CardControl[] cards = Client.HandCards(gm);
+        CardControl defence = cards.FirstOrDefault(c => table.isCardMatchForDef(c.card) >= 0);
+        CardControl attack = cards.FirstOrDefault(c => table.isCardMatchForAtack(c.card));
+        if (table.state == State.Defence && defence != null) Client.Play(defence);
+        else if (!GameState.isDefence(table.state) && attack != null && table.atackSet.cardControls.Count == 0) Client.Play(attack);
+        else Client.Do("click BtnBito");
     }
 
     void StartCoroutineAndRun(System.Collections.IEnumerator routine, float seconds)

@@ -54,12 +54,15 @@ public static class ClientScene
         return Make(name, parent).AddComponent<InputField>();
     }
 
-    static T Panel<T>(string name, Transform parent) where T : PanelControl
+    // A panel whose scripts run on while it is hidden (a coroutine it starts before closing, the
+    // board's table and ClientControl) keeps its object active and shows and hides a child of the
+    // same name, which holds its parts.
+    static T Panel<T>(string name, Transform parent, bool isRunningHidden = false) where T : PanelControl
     {
         GameObject go = Make(name, parent);
         T panel = go.AddComponent<T>();
-        panel.panel = go;
-        go.SetActive(false);
+        panel.panel = isRunningHidden ? Make(name, go.transform) : go;
+        panel.panel.SetActive(false);
         return panel;
     }
 
@@ -129,8 +132,8 @@ public static class ClientScene
 
     static void BuildGameboard(GameManager gm, Transform canvas)
     {
-        Gameboard board = gm.gameboard = Panel<Gameboard>("Gameboard", canvas);
-        Transform t = board.transform;
+        Gameboard board = gm.gameboard = Panel<Gameboard>("Gameboard", canvas, true);
+        Transform t = board.panel.transform;
         board.antiClickPanel = Make("AntiClick", t);
         board.antiClickPanel.SetActive(false);
         board.btnMainMenu = MakeButton("BtnMainMenu", t, "Menu", null, 60, 1240);
@@ -450,12 +453,12 @@ public static class ClientScene
         Picture("Lock", row.transform, Blank("lock")).gameObject.AddComponent<CanvasGroup>().alpha = 0;
         lobby.listedTablePrefab = room;
 
-        CreateRoomControl create = lobby.createRoomControl = Panel<CreateRoomControl>("CreateRoom", canvas);
-        create.tableName = Input("TableName", create.transform);
-        create.password = Input("Password", create.transform);
-        create.btnChangeRules = MakeButton("BtnRules", create.transform, "Rules");
-        create.btnStartGame = MakeButton("BtnStart", create.transform, "Create");
-        create.btnCancelStartGame = MakeButton("BtnCancel", create.transform, "Cancel");
+        CreateRoomControl create = lobby.createRoomControl = Panel<CreateRoomControl>("CreateRoom", canvas, true);
+        create.tableName = Input("TableName", create.panel.transform);
+        create.password = Input("Password", create.panel.transform);
+        create.btnChangeRules = MakeButton("BtnRules", create.panel.transform, "Rules");
+        create.btnStartGame = MakeButton("BtnStart", create.panel.transform, "Create");
+        create.btnCancelStartGame = MakeButton("BtnCancel", create.panel.transform, "Cancel");
 
         JoinRoomControl join = gm.joinRoomControl = Panel<JoinRoomControl>("JoinRoom", canvas);
         join.headMessage = Label("Head", join.transform);
@@ -469,10 +472,10 @@ public static class ClientScene
 
     static void BuildWaiting(GameManager gm, Transform canvas)
     {
-        PanelWaiting waiting = gm.waitingPanel = Panel<PanelWaiting>("Waiting", canvas);
-        waiting.text = Label("Text", waiting.transform);
-        waiting.btnFirst = MakeButton("BtnFirst", waiting.transform, "");
+        PanelWaiting waiting = gm.waitingPanel = Panel<PanelWaiting>("Waiting", canvas, true);
+        waiting.text = Label("Text", waiting.panel.transform);
+        waiting.btnFirst = MakeButton("BtnFirst", waiting.panel.transform, "");
         waiting.btnFirst.gameObject.SetActive(false);
-        waiting.btnCancel = MakeButton("BtnCancel", waiting.transform, "Cancel");
+        waiting.btnCancel = MakeButton("BtnCancel", waiting.panel.transform, "Cancel");
     }
 }

@@ -24,11 +24,13 @@ public class Room : IOrderReceiver
     public GameEngine engine;
     ChangeStateOrder turn;
 
-    public bool isFull { get { return seats.Count == rules.nPlayers; } }
+    // A seat that was left before the start is free again; a started room takes nobody.
+    public bool isFull { get { return engine != null || nJoinedPlayers == rules.nPlayers; } }
+    int nJoinedPlayers { get { return seats.Count(s => !s.isLeave); } }
 
     public ListedRoom ToListed()
     {
-        return new ListedRoom { id = id, name = name, isPassword = password != "", rules = rules, isQuikTable = isQuikTable, nJoinedPlayers = seats.Count };
+        return new ListedRoom { id = id, name = name, isPassword = password != "", rules = rules, isQuikTable = isQuikTable, nJoinedPlayers = nJoinedPlayers };
     }
 
     void Post(short code, object payload)
@@ -39,8 +41,9 @@ public class Room : IOrderReceiver
     public Seat Join(string nickname)
     {
         var seat = new Seat { nickname = nickname };
-        seats.Add(seat);
-        Post(Message.playerJoinedId, new PlayerJoinedMessage(seats.Count - 1, nickname));
+        int seatNo = seats.FindIndex(s => s.isLeave);
+        if (seatNo < 0) seats.Add(seat); else seats[seatNo] = seat;
+        Post(Message.playerJoinedId, new PlayerJoinedMessage(seats.IndexOf(seat), nickname));
         if (isFull)
         {
             engine = new GameObject("Room " + id).AddComponent<GameEngine>();
@@ -57,13 +60,14 @@ public class Room : IOrderReceiver
     }
 
     /// <summary>
-    /// Hands a player's turn to the engine; false when it is not that player's turn, the message
-    /// id is not the one asked for, or the card is not in the player's hand.
+    /// Hands a player's turn to the engine; false when the game is not running, the player left,
+    /// it is not that player's turn, the message id is not the one asked for, or the card is not
+    /// in the player's hand.
     /// </summary>
     public bool Turn(TurnCommand command)
     {
         int seatNo = seats.FindIndex(s => s.guid == command.playerGuid);
-        if (engine == null || seatNo < 0) return false;
+        if (engine == null || seatNo < 0 || seats[seatNo].isLeave || engine.state == State.EndOfGame || engine.state == State.EndOfGameOppLeave) return false;
         if (command.type == TurnCommand.ReshuffleTurnId)
         {
             engine.Reshuffle(seatNo);

@@ -221,6 +221,12 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
+            // As Unity: an inactive object starts no coroutine.
+            if (!gameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
+                return null;
+            }
             PlayerLoop.Track(this);
             var c = new Coroutine(this, routine);
             coroutines.Add(c);

@@ -69,7 +69,10 @@ namespace UnityEngine.Networking
                 message.Content = new ByteArrayContent(uploadHandler.data);
                 if (headers.TryGetValue("Content-Type", out string type)) message.Content.Headers.TryAddWithoutValidation("Content-Type", type);
             }
-            Task<HttpResponseMessage> send = client.SendAsync(message);
+            // With the device's network off (UNITY_NETWORK=unreachable) a request fails as it does
+            // on a device without network.
+            Task<HttpResponseMessage> send = Application.internetReachability == NetworkReachability.NotReachable
+                ? Task.FromException<HttpResponseMessage>(new HttpRequestException("no network")) : client.SendAsync(message);
             Task<string> body = send.ContinueWith(t => t.Result.Content.ReadAsStringAsync().Result);
             var op = new UnityWebRequestAsyncOperation { task = body.ContinueWith(t => { }) };
             op.finish = () =>

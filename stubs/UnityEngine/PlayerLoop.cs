@@ -86,8 +86,12 @@ namespace UnityEngine
         {
             if (!isLoaded || !go.inScene) return;
             if (nowActive) { Awaken(go); return; }
+            // A deactivated object's coroutines stop, as in Unity.
             foreach (MonoBehaviour b in go.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                b.StopAllCoroutines();
                 if (b.awoken && b.enabled) Call(b, "OnDisable");
+            }
         }
 
         internal static void Call(MonoBehaviour b, string name)
