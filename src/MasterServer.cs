@@ -133,7 +133,8 @@ public class MasterServer : NetworkManager
     void OnServerDisconnect(NetworkMessage netmsg)
     {
         RemoveLobbyPlayerIfExist(netmsg.conn);
-        foreach (var openTable in openTables)
+        // A copy: a table that its last player leaves is closed and leaves openTables.
+        foreach (var openTable in new List<OpenTable>(openTables))
         {
             openTable.TryRemoveJoinedPlayer(netmsg.conn);
         }

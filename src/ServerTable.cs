@@ -94,14 +94,16 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
     public void JoinActiveTable(JoinedPlayer joinedPlayer)
     {
         // A late joiner gets a copy of the whole history, so it replays every message already
-        // sent, in order.
+        // sent, in order; its start message is a copy that holds its own id, and the history keeps
+        // its own.
         RemotePlayer remotePlayer = CreateRemotePlayer(joinedPlayer.conn, joinedPlayer.nickname);
         remotePlayer.buffer = new List<RegisteredMessage>(history);
 
         // Assumes the first history entry is the start-game message; an empty history or another
         // first message type throws here.
         ServerMessage.StartGame msgStartGame = (ServerMessage.StartGame)remotePlayer.buffer[0].message;
-        remotePlayer.buffer[0].message = msgStartGame;
+        ServerMessage.StartGame ownStartGame = new ServerMessage.StartGame { msgNo = msgStartGame.msgNo, playerId = remotePlayer.player.id, rules = msgStartGame.rules, playersId = msgStartGame.playersId, playerNames = msgStartGame.playerNames };
+        remotePlayer.buffer[0] = new RegisteredMessage(msgStartGame.msgNo, ServerMessage.StartGameId, ownStartGame);
 
         remotePlayer.CheckBuffer();
     }
@@ -246,8 +248,10 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
         ServerMessage.RecieveMessageConfirm confirm = new ServerMessage.RecieveMessageConfirm();
         RemotePlayer player = GetRemotePlayer(msg.playerId);
 
-        // Only confirms receipt to the requesting player; nothing is broadcast here.
+        // Confirms receipt to the requesting player and hands the demand to the engine with the
+        // player's seat; the engine's Reshuffle order then goes to every player.
         player.conn.Send(129, confirm);
+        gameEngine.Reshuffle(remotePlayers.IndexOf(player));
     }
 
     //-----------------------------------------------------------------------
@@ -389,10 +393,10 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
         }
 
         isTimeoutNotificationSent = false;
-        // The fourth timeout in a row removes the player; earlier ones let the engine play the
-        // timed-out turn.
+        // The fourth timeout in a row removes the player, once; at every other timeout the engine
+        // plays the timed-out turn.
         turnPlayer.timeoutCount++;
-        if (turnPlayer.timeoutCount >= 4) // playerTable is leave by timeout
+        if (turnPlayer.timeoutCount == 4) // playerTable is leave by timeout
         {
             PlayerLeaveTable(turnPlayer, true);
         }

@@ -78,6 +78,34 @@ public class MasterServerTests : System.IDisposable
         PlayerLoop.Run(1);
         Assert.Contains("Active Tables = 1", master.info.text);
 
+        // A late joiner replays the whole history under its own id, and its confirmations drain
+        // its own buffer.
+        UnetClient joiner = Connect(1.0f);
+        joiner.tableId = joined.tableId;
+        joiner.confirm = false;
+        joiner.Send(ClientMessage.JoinTableRequestId, new ClientMessage.JoinTableRequest { tableId = joined.tableId, nickname = "Vera" });
+        ServerMessage.StartGame start = joiner.Wait<ServerMessage.StartGame>(ServerMessage.StartGameId);
+        RemotePlayer vera = PlayerLoop.FindObject("Vera").GetComponent<RemotePlayer>();
+        Assert.Equal(vera.player.id, start.playerId);
+        joiner.playerId = start.playerId;
+        joiner.confirm = true;
+        UnetClient.RunUntil(() => vera.buffer.Count == 0, joiner);
+        Assert.Equal(Enumerable.Range(1, joiner.numbers.Max()), joiner.numbers.OrderBy(n => n));
+
+        // A player who opened a table alone and joined another is gone from both once it
+        // disconnects.
+        UnetClient dora = Connect(1.0f), eva = Connect(1.0f);
+        dora.Send(ClientMessage.CreateTableRequestId, new ClientMessage.CreateTableRequest { tableName = "", password = "", rules = Rules(3), nickname = "Dora" });
+        int doraTableId = dora.Wait<ServerMessage.TableJoined>(ServerMessage.TableJoinedId).tableId;
+        eva.Send(ClientMessage.CreateTableRequestId, new ClientMessage.CreateTableRequest { tableName = "", password = "", rules = Rules(3), nickname = "Eva" });
+        int evaTableId = eva.Wait<ServerMessage.TableJoined>(ServerMessage.TableJoinedId).tableId;
+        dora.Send(ClientMessage.JoinTableRequestId, new ClientMessage.JoinTableRequest { tableId = evaTableId, nickname = "Dora" });
+        Assert.True(dora.Wait<ServerMessage.TableJoined>(ServerMessage.TableJoinedId).isJoined);
+        dora.Close();
+        UnetClient.RunUntil(() => master.openTables.All(t => t.id != doraTableId), eva);
+        PlayerLoop.Frame();
+        Assert.Single(master.openTables.First(t => t.id == evaTableId).joinedPlayers);
+
         int newPort = Client.FreePort();
         PlayerLoop.Execute("type Port " + newPort);
         PlayerLoop.Execute("click BtnRestart");
@@ -172,6 +200,12 @@ public class MasterServerTests : System.IDisposable
         Assert.Equal(1, anna.refused);
         Assert.Equal(1, boris.refused);
 
+        // A reshuffle demand after the next deal's check reaches the engine: 117, then a new deal.
+        int checks = b.received.Count(m => m.type == ServerMessage.CheckReshuffleId);
+        Play(() => b.received.Count(m => m.type == ServerMessage.CheckReshuffleId) > checks, anna, boris);
+        a.Send(ClientMessage.DemandReshuffleId, new ClientMessage.DemandReshuffle { tableId = tableId, playerId = a.playerId });
+        Play(() => b.received.SkipWhile(m => m.type != ServerMessage.ReshuffleId).Any(m => m.type == ServerMessage.StartRoundId), anna, boris);
+
         // Anna comes back on a new connection and gets the next game's messages there.
         var back = new UnetClient(port) { tableId = tableId, playerId = a.playerId };
         clients.Add(back);
@@ -182,6 +216,13 @@ public class MasterServerTests : System.IDisposable
         Assert.True(b.All<ServerMessage.LeaveConfirm>(ServerMessage.LeaveConfirmId).First().isDisconnectByTimeout);
         Assert.Equal(b.playerId, back.Wait<ServerMessage.PlayerRemovedByTimeout>(ServerMessage.PlayerRemovedByTimeoutId).playerId);
         Assert.Contains(back.received, m => m.type == ServerMessage.StartRoundId);
+
+        // The removal is sent once; the removed player's turns are played at their timeout to the
+        // game's end.
+        int ends = back.All<ServerMessage.EndRound>(ServerMessage.EndRoundId).Count();
+        Play(() => back.All<ServerMessage.EndRound>(ServerMessage.EndRoundId).Count() > ends, again, boris);
+        Assert.Single(b.All<ServerMessage.LeaveConfirm>(ServerMessage.LeaveConfirmId));
+        Assert.Empty(back.All<ServerMessage.PlayerRemovedByTimeout>(ServerMessage.PlayerRemovedByTimeoutId));
 
         back.Send(ClientMessage.LeaveTableId, new ClientMessage.LeaveTable { tableId = tableId, playerId = a.playerId });
         Assert.False(back.Wait<ServerMessage.LeaveConfirm>(ServerMessage.LeaveConfirmId).isDisconnectByTimeout);
