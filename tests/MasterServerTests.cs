@@ -200,12 +200,6 @@ public class MasterServerTests : System.IDisposable
         Assert.Equal(1, anna.refused);
         Assert.Equal(1, boris.refused);
 
-        // A reshuffle demand after the next deal's check reaches the engine: 117, then a new deal.
-        int checks = b.received.Count(m => m.type == ServerMessage.CheckReshuffleId);
-        Play(() => b.received.Count(m => m.type == ServerMessage.CheckReshuffleId) > checks, anna, boris);
-        a.Send(ClientMessage.DemandReshuffleId, new ClientMessage.DemandReshuffle { tableId = tableId, playerId = a.playerId });
-        Play(() => b.received.SkipWhile(m => m.type != ServerMessage.ReshuffleId).Any(m => m.type == ServerMessage.StartRoundId), anna, boris);
-
         // Anna comes back on a new connection and gets the next game's messages there.
         var back = new UnetClient(port) { tableId = tableId, playerId = a.playerId };
         clients.Add(back);
@@ -223,6 +217,12 @@ public class MasterServerTests : System.IDisposable
         Play(() => back.All<ServerMessage.EndRound>(ServerMessage.EndRoundId).Count() > ends, again, boris);
         Assert.Single(b.All<ServerMessage.LeaveConfirm>(ServerMessage.LeaveConfirmId));
         Assert.Empty(back.All<ServerMessage.PlayerRemovedByTimeout>(ServerMessage.PlayerRemovedByTimeoutId));
+
+        // A reshuffle demand after the next deal's check reaches the engine: 117, then a new deal.
+        int checks = back.received.Count(m => m.type == ServerMessage.CheckReshuffleId);
+        Play(() => back.received.Count(m => m.type == ServerMessage.CheckReshuffleId) > checks, again, boris);
+        back.Send(ClientMessage.DemandReshuffleId, new ClientMessage.DemandReshuffle { tableId = tableId, playerId = a.playerId });
+        Play(() => back.received.SkipWhile(m => m.type != ServerMessage.ReshuffleId).Any(m => m.type == ServerMessage.StartRoundId), again, boris);
 
         back.Send(ClientMessage.LeaveTableId, new ClientMessage.LeaveTable { tableId = tableId, playerId = a.playerId });
         Assert.False(back.Wait<ServerMessage.LeaveConfirm>(ServerMessage.LeaveConfirmId).isDisconnectByTimeout);

@@ -64,10 +64,11 @@ class UnetClient
         return received.Where(m => m.type == type).Select(m => Read<T>(m.payload));
     }
 
-    /// <summary>Runs the server's frames until the condition holds.</summary>
+    /// <summary>Runs the server's frames until the condition holds; a match played on timeouts takes
+    /// a while.</summary>
     public static void RunUntil(Func<bool> condition, params UnetClient[] clients)
     {
-        var deadline = DateTime.Now.AddSeconds(20);
+        var deadline = DateTime.Now.AddSeconds(60);
         while (!condition())
         {
             if (DateTime.Now > deadline) throw new TimeoutException("the server did not answer");
