@@ -58,11 +58,17 @@ static class Client
         while (Time.time < until)
         {
             if (gm.msgEndGame.isActive) return false;
-            // On an empty table the player's turn shows no button: a card opens it.
-            if (gm.table.humanControl.isPlayerTurn && (gm.table.state == State.FirstAtack || gm.table.humanControl.buttonBito.interactable || gm.table.humanControl.buttonTake.interactable)) return true;
+            if (IsPlayerTurn(gm)) return true;
             PlayerLoop.Run(0.2f);
         }
         throw new TimeoutException("the player never got the turn");
+    }
+
+    /// <summary>The player has the turn; on an empty table it shows no button, a card opens it.</summary>
+    public static bool IsPlayerTurn(GameManager gm)
+    {
+        HumanControl human = gm.table.humanControl;
+        return human.isPlayerTurn && (gm.table.state == State.FirstAtack || human.buttonBito.interactable || human.buttonTake.interactable);
     }
 
     public static CardControl[] HandCards(GameManager gm)

@@ -103,7 +103,6 @@ public class MasterServerTests : System.IDisposable
         Assert.True(dora.Wait<ServerMessage.TableJoined>(ServerMessage.TableJoinedId).isJoined);
         dora.Close();
         UnetClient.RunUntil(() => master.openTables.All(t => t.id != doraTableId), eva);
-        PlayerLoop.Frame();
         Assert.Single(master.openTables.First(t => t.id == evaTableId).joinedPlayers);
 
         int newPort = Client.FreePort();

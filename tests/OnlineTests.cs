@@ -170,7 +170,7 @@ public class OnlineTests : System.IDisposable
             PlayerLoop.Run(0.3f);
             seenPeerCard |= gm.atackSet.cardControls.Any(c => peerCards.Contains(c.card.id));
             Table table = gm.table;
-            if (!IsPlayerTurn()) continue;
+            if (!Client.IsPlayerTurn(gm)) continue;
             CardControl[] cards = Client.HandCards(gm);
             if (!refused && table.state == State.FirstAtack && table.atackSet.cardControls.Count == 0)
             {
@@ -215,7 +215,7 @@ public class OnlineTests : System.IDisposable
         for (float end = Time.time + 120; accepted < 4 && Time.time < end; PlayerLoop.Run(0.3f))
         {
             PeerTurn(next, next.seats[1]);
-            if (!IsPlayerTurn()) continue;
+            if (!Client.IsPlayerTurn(gm)) continue;
             int turns = next.messages.Count(m => m.code == EngineOrder.ChangeStateId);
             PlayerTurn();
             PlayerLoop.Run(1);
@@ -227,11 +227,6 @@ public class OnlineTests : System.IDisposable
         Client.Do("click ExitConfirm/BtnYes");
         PlayerLoop.Run(1);
         Assert.True(next.seats[0].isLeave);
-    }
-
-    bool IsPlayerTurn()
-    {
-        return gm.table.humanControl.isPlayerTurn && (gm.gameboard.buttonBito.interactable || gm.table.state == State.FirstAtack);
     }
 
     /// <summary>
