@@ -549,13 +549,13 @@ public class CardControl : MyMonoBehaviour, IBeginDragHandler, IDragHandler, IEn
     }
 
     /// <summary>
-    /// Answer from the transfer-or-defend dialog. Defence always targets slot 0.
+    /// Answer from the transfer-or-defend dialog. Defence targets the slot TryCardTurn found.
     /// </summary>
     public void ChoiceResult(bool isTransfer)
     {
         if (isTransfer)
             humanControl.AtackTurn(card, isTransfer);
         else
-            humanControl.DefenceTurn(card, 0);
+            humanControl.DefenceTurn(card, table.isCardMatchForDef(card));
     }
 }

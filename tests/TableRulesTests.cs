@@ -84,7 +84,7 @@ public class TableRulesTests
     }
 
     [Fact]
-    public void DefenceFindsTheFirstUnbeatenCard_TransferOnlyBeforeAnyDefence()
+    public void DefenceFindsTheFirstUnbeatenCard_TheDialogsDefenceBeatsIt_TransferOnlyBeforeAnyDefence()
     {
         Lay(table.atackSet, "7S", "7C");
         table.state = State.Defence;
@@ -99,6 +99,19 @@ public class TableRulesTests
         table.isTransferAvailable = false;
         Assert.False(table.isCardMatchForTransfer(Card("7D")));
         table.isTransferAvailable = true;
+
+        // With spades only by spades 7H may pass the attack on or beat 7C alone: Defend in the
+        // dialog beats 7C.
+        table.rules.isSpadesBySpades = true;
+        Lay(table.hands[0], "7H");
+        table.humanControl.isPlayerTurn = true;
+        var log = new System.IO.StringWriter();
+        Debug.log = log;
+        Client.Play(Control("7H"));
+        Client.Do("click Dialog/BtnSecond");
+        Assert.Contains("DefenceTurn, card = 7H, address = 1", log.ToString());
+        table.rules.isSpadesBySpades = false;
+
         Lay(table.defSet, "8S");
         Assert.False(table.isCardMatchForTransfer(Card("7D")));
         Assert.Equal(1, table.isCardMatchForDef(Card("6H")));
