@@ -73,7 +73,7 @@ public class ClientControl : MyMonoBehaviour {
             Debug.Log("response: " + request.downloadHandler.text);
             pauseNextUpdate = true;
         }
-        else if (request.downloadHandler.text != "null") {
+        else if (request.downloadHandler.text != "null" && request.downloadHandler.text != "") {
             Debug.Log("response: " + request.downloadHandler.text);
             // Incremented before parsing, so a message that fails to parse or handle is not
             // requested again.

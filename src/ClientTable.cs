@@ -73,7 +73,7 @@ public class ClientTable : Table
 		}
 		else
 		{
-			if (request.downloadHandler.text != "null")
+			if (request.downloadHandler.text != "null" && request.downloadHandler.text != "")
 			{
 				Debug.Log("response: " + request.downloadHandler.text);
 				nextMsgId = nextMsgId + 1;

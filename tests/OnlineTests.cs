@@ -151,7 +151,7 @@ public class OnlineTests : System.IDisposable
     }
 
     [Fact]
-    public void TwoPlayersPlayAWholeGame_ATurnTheServerRefusesIsUndone_LeavingTellsTheServer()
+    public void TwoPlayersPlayAWholeGame_ATurnTheServerRefusesIsUndone_AnEmptyPollIsNoMessage_LeavingTellsTheServer()
     {
         Rules rules = DefaultRules.Get();
         rules.nPlayers = 2;
@@ -210,6 +210,30 @@ public class OnlineTests : System.IDisposable
         PlayerLoop.Run(1);
         Room next = server.rooms.Last();
         Assert.StartsWith("Waiting for opponents\n1/2", gm.waitingPanel.text.text);
+        // An empty answer to a poll is no message: the poll goes on and asks for the same one again.
+        var empty = new HttpListener();
+        empty.Prefixes.Add("http://localhost:" + Client.FreePort() + "/api/");
+        empty.Start();
+        var polls = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        new System.Threading.Thread(() =>
+        {
+            try
+            {
+                for (;;)
+                {
+                    HttpListenerContext context = empty.GetContext();
+                    polls.Enqueue(new System.IO.StreamReader(context.Request.InputStream).ReadToEnd());
+                    context.Response.Close();
+                }
+            }
+            catch (System.Exception) { }
+        }) { IsBackground = true }.Start();
+        Const.SITE_ADDRESS = empty.Prefixes.First();
+        PlayerLoop.Run(3);
+        Const.SITE_ADDRESS = site;
+        empty.Stop();
+        Assert.True(polls.Count > 2);
+        Assert.Single(polls.Distinct());
         Post("lobby/joinroom", new JoinRoomRequest(next.id, "", "Peer2"));
         int accepted = 0;
         for (float end = Time.time + 120; accepted < 4 && Time.time < end; PlayerLoop.Run(0.3f))
