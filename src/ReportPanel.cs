@@ -45,8 +45,14 @@ public class ReportPanel : PanelControl {
         SmtpClient smtpServer = new SmtpClient(Const.SMTP_ADDRESS);
         smtpServer.Credentials = new NetworkCredential("report@studio.example", "SMTP_PASSWORD");
         smtpServer.EnableSsl = true;
-        // This send is synchronous, so the success text and closing happen only after it returns.
-        smtpServer.Send(mail);
+        // This send is synchronous, so the success text and closing happen only after it returns;
+        // a send the mail server refuses or that fails shows the failure text.
+        try {
+            smtpServer.Send(mail);
+        } catch (SmtpException) {
+            sendResultText.text = gm.localizationManager.GetLocalizedValue("rpr_fail");
+            return;
+        }
         sendResultText.text = gm.localizationManager.GetLocalizedValue("rpr_success");
         Close();
     }

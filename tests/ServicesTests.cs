@@ -8,7 +8,7 @@ using Xunit;
 public class ServicesTests
 {
     [Fact]
-    public void TheReportMailReachesTheMailServer_NothingIsSentWithoutNetwork()
+    public void TheReportMailReachesTheMailServer_NothingIsSentWithoutNetwork_AFailedSendSaysSo()
     {
         string folder = Path.Combine(Path.GetTempPath(), "mails-" + System.Guid.NewGuid());
         var mailServer = new MailServer(folder);
@@ -35,6 +35,8 @@ public class ServicesTests
         {
             mailServer.Stop();
         }
+        // With no mail server to take it, the report says it was not sent.
+        Assert.Contains("Text \"Could not send the report. Check the connection\"", RunClient(Client.NewPrefs(), "click FirstRun/BtnOk", "click BtnReport", "click Report/BtnSend", "screen", "quit"));
 
         string RunClient(string prefs, params string[] commands)
         {
