@@ -349,17 +349,17 @@ public class GameEngine : MonoBehaviour
     }
 
     /// <summary>
-    /// Only one reshuffle per deal is allowed. The flag is cleared by StartNextGame only after the
-    /// redeal, so a second call in the same deal does nothing.
+    /// Only one reshuffle per deal is allowed. The flag is set once the redeal is made, so a second
+    /// call, for the old deal or the redealt one, does nothing until the next game's StartNextGame.
     /// </summary>
     public void Reshuffle(int seatNo)
     {
         Debug.Log("Reshuffle, initiator = " + GetPlayer(seatNo).nickname + ", pause: " + pauseTime * 5);
         if (isReshuffle == false)
         {
-            isReshuffle = true;
             SendOrder(103, 0, pauseTime * 5, new ReshuffleOrder(seatNo));
             StartNextGame();
+            isReshuffle = true;
         }
     }
 

@@ -17,6 +17,7 @@ public class TableRulesTests
         gm = Client.Start(Client.NewPrefs());
         Client.Do("click FirstRun/BtnOk");
         gm.ruleControl.rules.nPlayers = 2;
+        gm.ruleControl.rules.reshuffleSameSuit = false;
         gm.ruleControl.SaveRuleSet(true);
         Client.Do("click BtnPlay");
         table = gm.table;
@@ -118,7 +119,7 @@ public class TableRulesTests
     }
 
     [Fact]
-    public void AHandOfOneSuitIsOfferedANewDeal_ABotTakesItUnlessTheSuitIsTrumps()
+    public void AHandOfOneSuitIsOfferedANewDeal_ABotTakesItUnlessTheSuitIsTrumps_OnceAGame()
     {
         table.rules.reshuffleSameSuit = true;
         foreach (Hand hand in table.hands) hand.ClearCards();
@@ -129,6 +130,20 @@ public class TableRulesTests
         Client.Do("click Dialog/BtnFirst");
         PlayerLoop.Run(10);
         Assert.True(old == null);
+
+        // One new deal a game: a bot's request for the redealt one is refused.
+        table.trump = "H";
+        foreach (Hand hand in table.hands) hand.ClearCards();
+        Lay(table.hands[1], "6D", "7D", "8D", "9D", "TD", "AC");
+        old = Control("6D");
+        table.CheckReshuffle();
+        PlayerLoop.Run(10);
+        Assert.False(old == null);
+        // The next game may be dealt anew again; its own deal makes no offer here.
+        table.rules.reshuffleSameSuit = false;
+        gm.gameEngine.StartNextGame();
+        PlayerLoop.Run(10);
+        table.rules.reshuffleSameSuit = true;
 
         table.trump = "H";
         foreach (Hand hand in table.hands) hand.ClearCards();
