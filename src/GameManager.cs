@@ -388,12 +388,13 @@ public class GameManager : MonoBehaviour
         isTime = false;
         StartCoroutine(WaitFor(seconds));
         // This busy loop blocks the main thread, and the coroutine that sets isTime also needs
-        // that thread, so the loop waits on a flag that cannot change while it runs.
+        // that thread, so the loop ends on the clock.
+        System.DateTime end = System.DateTime.Now.AddSeconds(seconds);
         do
         {
 
         } 
-        while (!isTime);
+        while (!isTime && System.DateTime.Now < end);
         return true;
     }
 
