@@ -834,7 +834,7 @@ public class Bot : MonoBehaviour, IPlayerControl
                         currentValue += 50;
                     }
 
-                    if (isAllMyCardsTrump && firstCard.rank == table.trump)
+                    if (isAllMyCardsTrump && firstCard.suit == table.trump)
                     {
                         if (iteration == 1 && atackCards.Count == 1 && botCards.Count >= 2)
                         {
@@ -964,7 +964,7 @@ public class Bot : MonoBehaviour, IPlayerControl
                     {
                         if (clonAtackCards.Count > 1 && matchCards[it].suit == table.trump && LeftNoTrumps(clonBotCards))
                         {
-                            return;
+                            continue;
                         }
                         // A first-move trump is not rewarded while the bot still holds two or more
                         // cards.

@@ -108,7 +108,8 @@ public class MasterServer : NetworkManager
             yield return null;
         }
 
-        networkPort = int.Parse(inputPort.text);
+        int port;
+        if (int.TryParse(inputPort.text, out port)) networkPort = port;
 
         StartMaster();
     }

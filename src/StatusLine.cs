@@ -16,8 +16,8 @@ public class StatusLine : MonoBehaviour {
     }
       
     /// <summary>
-    /// With autohide, each call starts its own two-second timer, so an earlier timer can hide a
-    /// later message early.
+    /// With autohide, a two-second timer hides the message; each call stops the timer of the one
+    /// before, so it cannot hide a later message early.
     /// </summary>
     public void Show(bool isAutohide, string text) {
 
@@ -34,6 +34,7 @@ public class StatusLine : MonoBehaviour {
 
         target = 1;
 
+        StopAllCoroutines();
         if (isAutohide)
             StartCoroutine(AutoHide());
     }
