@@ -118,6 +118,17 @@ public class TableRulesTests
         Assert.Equal(1, table.isCardMatchForDef(Card("6H")));
     }
 
+    /// <summary>Gives a bot only these cards, lets it choose, and returns the first card as it was.</summary>
+    CardControl BotOneSuit(params string[] indexes)
+    {
+        foreach (Hand hand in table.hands) hand.ClearCards();
+        Lay(table.hands[1], indexes);
+        CardControl first = Control(indexes[0]);
+        table.CheckReshuffle();
+        PlayerLoop.Run(10);
+        return first;
+    }
+
     [Fact]
     public void AHandOfOneSuitIsOfferedANewDeal_ABotTakesItUnlessTheSuitIsTrumps_OnceAGame()
     {
@@ -133,12 +144,7 @@ public class TableRulesTests
 
         // One new deal a game: a bot's request for the redealt one is refused.
         table.trump = "H";
-        foreach (Hand hand in table.hands) hand.ClearCards();
-        Lay(table.hands[1], "6D", "7D", "8D", "9D", "TD", "AC");
-        old = Control("6D");
-        table.CheckReshuffle();
-        PlayerLoop.Run(10);
-        Assert.False(old == null);
+        Assert.False(BotOneSuit("6D", "7D", "8D", "9D", "TD", "AC") == null);
         // The next game may be dealt anew again; its own deal makes no offer here.
         table.rules.reshuffleSameSuit = false;
         gm.gameEngine.StartNextGame();
@@ -146,18 +152,10 @@ public class TableRulesTests
         table.rules.reshuffleSameSuit = true;
 
         table.trump = "H";
-        foreach (Hand hand in table.hands) hand.ClearCards();
-        Lay(table.hands[1], "6H", "7H", "8H", "9H", "TH", "AC");
-        old = Control("6H");
-        table.CheckReshuffle();
-        PlayerLoop.Run(10);
+        old = BotOneSuit("6H", "7H", "8H", "9H", "TH", "AC");
         Assert.False(old == null);
         Assert.False(gm.gameboard.dialogWindow.activeSelf);
-
-        foreach (Hand hand in table.hands) hand.ClearCards();
-        Lay(table.hands[1], "6D", "7D", "8D", "9D", "TD", "AC");
-        table.CheckReshuffle();
-        PlayerLoop.Run(10);
+        BotOneSuit("6D", "7D", "8D", "9D", "TD", "AC");
         Assert.True(old == null);
     }
 }
