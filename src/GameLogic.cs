@@ -349,7 +349,7 @@ public class GameEngine : MonoBehaviour
     }
 
     /// <summary>
-    /// Only one reshuffle per deal is allowed. The flag is set once the redeal is made, so a second
+    /// Only one reshuffle per game is allowed. The flag is set once the redeal is made, so a second
     /// call, for the old deal or the redealt one, does nothing until the next game's StartNextGame.
     /// </summary>
     public void Reshuffle(int seatNo)
