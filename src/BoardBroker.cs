@@ -105,7 +105,7 @@ public class BoardBroker : MonoBehaviour, IOrderReceiver
         Debug.Log("Apply order, type = " + type);
         switch (type)
         {
-            case 100:   // start round
+            case EngineOrder.StartRoundId:
                 // A new round turns quick-finish pacing off again, so PauseTime goes back to the
                 // chosen animation speed.
                 isQuikFinish = false;
@@ -114,41 +114,41 @@ public class BoardBroker : MonoBehaviour, IOrderReceiver
                 Debug.Log("Apply StartRoundOrder, startRoundOrder.playPile.Count = " + startRoundOrder.playPile.Count);
                 table.StartRound(startRoundOrder.playPile);
                 break;
-            case 101:   // set trump
+            case EngineOrder.SetTrumpId:
                 SetTrumpOrder setTrumpOrder = order as SetTrumpOrder;
                 table.SetTrump(setTrumpOrder.trump);
                 table.SetHands();
                 break;
-            case 102:   // check reshuffle
+            case EngineOrder.CheckReshuffleId:
                 table.CheckReshuffle();
                 break;
-            case 103:   // reshuffle
+            case EngineOrder.ReshuffleId:
                 ReshuffleOrder reshuffleOrder = order as ReshuffleOrder;
                 table.Reshuffle(reshuffleOrder.initiatorSeatNo);
                 break;
-            case 104:   // show card
+            case EngineOrder.ShowCardId:
                 ShowCardOrder showCardOrder = order as ShowCardOrder;
                 table.ShowCard(showCardOrder.seatNo, showCardOrder.cardId);
                 break;
-            case 105:   // status without trumps
+            case EngineOrder.SetStatusWithoutTrumpsId:
                 table.SetStatusWithoutTrumps();
                 break;
-            case 106:   // move
+            case EngineOrder.MoveId:
                 MoveOrder moveOrder = order as MoveOrder;
                 table.Move(moveOrder.sourcePileId, moveOrder.cardId, moveOrder.targetPileId);
                 break;
-            case 107:   // defence
+            case EngineOrder.DefenceId:
                 DefenceOrder defenceOrder = order as DefenceOrder;
                 table.Defence(defenceOrder.sourcePileId, defenceOrder.cardId, defenceOrder.address);
                 break;
-            case 108:   // change state
+            case EngineOrder.ChangeStateId:
                 // Every state change in single-player mode persists progress, so LoadSingleGame
                 // resumes from the most recent state.
                 if (isSingle) SaveGame();
                 ChangeStateOrder changeStateOrder = order as ChangeStateOrder;
                 table.ChangeState(changeStateOrder);
                 break;
-            case 109:   // end round
+            case EngineOrder.EndRoundId:
                 // The snapshot is saved before the table shows the round's end and the key is
                 // deleted right after, so a finished round never leaves a save for LoadSingleGame
                 // to resume.
@@ -157,7 +157,7 @@ public class BoardBroker : MonoBehaviour, IOrderReceiver
                 table.EndRound(endRoundOrder.state, endRoundOrder.durakSeatNo, endRoundOrder.isEpaulettes);
                 if (isSingle) PlayerPrefs.DeleteKey(Key.save);
                 break;
-            case 111:   // player finished
+            case EngineOrder.PlayerFinishedId:
                 PlayerFinishedOrder playerFinishedOrder = order as PlayerFinishedOrder;
                 table.PlayerFinished(playerFinishedOrder.seatNo);
                 break;
@@ -173,7 +173,7 @@ public class BoardBroker : MonoBehaviour, IOrderReceiver
         }
         else
         {
-            clientControl.SendTurn(200, brokerMsgId, 0, 0);
+            clientControl.SendTurn(TurnCommand.bitoTurnId, brokerMsgId, 0, 0);
         }
     }
 
@@ -186,7 +186,7 @@ public class BoardBroker : MonoBehaviour, IOrderReceiver
         }
         else
         {
-            clientControl.SendTurn(201, brokerMsgId, 0, 0);
+            clientControl.SendTurn(TurnCommand.takeTurnId, brokerMsgId, 0, 0);
         }
     }
 
@@ -201,7 +201,7 @@ public class BoardBroker : MonoBehaviour, IOrderReceiver
         {
             // In multiplayer mode the card is moved on the table at once, before the server
             // answers; in single-player mode the engine's own orders move it.
-            clientControl.SendTurn(202, brokerMsgId, card.id, 0);
+            clientControl.SendTurn(TurnCommand.atackTurnId, brokerMsgId, card.id, 0);
             table.TempMove(card.id);
         }
     }
@@ -215,7 +215,7 @@ public class BoardBroker : MonoBehaviour, IOrderReceiver
         }
         else
         {
-            clientControl.SendTurn(203, brokerMsgId, card.id, 0);
+            clientControl.SendTurn(TurnCommand.transferTurnId, brokerMsgId, card.id, 0);
             table.TempMove(card.id);
         }
     }
@@ -229,7 +229,7 @@ public class BoardBroker : MonoBehaviour, IOrderReceiver
         }
         else
         {
-            clientControl.SendTurn(204, brokerMsgId, card.id, address);
+            clientControl.SendTurn(TurnCommand.defendTurnId, brokerMsgId, card.id, address);
             table.TempDefence(card.id, address);
         }
     }
@@ -245,7 +245,7 @@ public class BoardBroker : MonoBehaviour, IOrderReceiver
         {
             // No message id or card is sent here, and the seat number is not passed on in
             // multiplayer mode.
-            clientControl.SendTurn(205, 0, 0, 0);
+            clientControl.SendTurn(TurnCommand.ReshuffleTurnId, 0, 0, 0);
         }
     }
 

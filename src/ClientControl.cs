@@ -91,12 +91,12 @@ public class ClientControl : MyMonoBehaviour {
     /// queued on the board broker.
     /// </summary>
     private void HandleUpdateResponse(Message msg) {
-        if (msg.code == 200) {
+        if (msg.code == Message.playerJoinedId) {
             Debug.Log("playerJoinedMessage = " + msg.message);
             PlayerJoinedMessage playerJoinedMessage = JsonUtility.FromJson<PlayerJoinedMessage>(msg.message);
             gm.table.SetOnlinePlayer(playerJoinedMessage);
         }
-        else if (msg.code == 201) {
+        else if (msg.code == Message.playerLeaveId) {
             Debug.Log("PlayerLeaveMessage = " + msg.message);
             PlayerLeaveMessage playerLeaveMessage = JsonUtility.FromJson<PlayerLeaveMessage>(msg.message);
             gm.table.PlayerLeave(playerLeaveMessage.seatNo);
@@ -106,40 +106,40 @@ public class ClientControl : MyMonoBehaviour {
             // payload-free overload is used.
             EngineOrderMessage engineOrderMessage = JsonUtility.FromJson<EngineOrderMessage>(msg.message);
             EngineOrder engineOrder = null;
-            if (msg.code == 100) {
+            if (msg.code == EngineOrder.StartRoundId) {
                 engineOrder = GetEngineOrder<StartRoundOrder>(msg.code, engineOrderMessage);
             }
-            else if (msg.code == 101) {
+            else if (msg.code == EngineOrder.SetTrumpId) {
                 engineOrder = GetEngineOrder<SetTrumpOrder>(msg.code, engineOrderMessage);
             }            
-            else if (msg.code == 102) {
+            else if (msg.code == EngineOrder.CheckReshuffleId) {
                 engineOrder = GetEngineOrder(msg.code, engineOrderMessage);
             }            
-            else if (msg.code == 103) {
+            else if (msg.code == EngineOrder.ReshuffleId) {
                 engineOrder = GetEngineOrder<ReshuffleOrder>(msg.code, engineOrderMessage);
             }            
-            else if (msg.code == 104) {
+            else if (msg.code == EngineOrder.ShowCardId) {
                 engineOrder = GetEngineOrder<ShowCardOrder>(msg.code, engineOrderMessage);
             }            
-            else if (msg.code == 105) {
+            else if (msg.code == EngineOrder.SetStatusWithoutTrumpsId) {
                 engineOrder = GetEngineOrder(msg.code, engineOrderMessage);
             }
-            else if (msg.code == 106) {
+            else if (msg.code == EngineOrder.MoveId) {
                 engineOrder = GetEngineOrder<MoveOrder>(msg.code, engineOrderMessage);
             }
-            else if (msg.code == 107) {
+            else if (msg.code == EngineOrder.DefenceId) {
                 engineOrder = GetEngineOrder<DefenceOrder>(msg.code, engineOrderMessage);
             }
-            else if (msg.code == 108) {
+            else if (msg.code == EngineOrder.ChangeStateId) {
                 engineOrder = GetEngineOrder<ChangeStateOrder>(msg.code, engineOrderMessage);
             }
-            else if (msg.code == 109) {
+            else if (msg.code == EngineOrder.EndRoundId) {
                 engineOrder = GetEngineOrder<EndRoundOrder>(msg.code, engineOrderMessage);
             }
-            else if (msg.code == 110) {
+            else if (msg.code == EngineOrder.PauseId) {
                 engineOrder = GetEngineOrder(msg.code, engineOrderMessage);
             }
-            else if (msg.code == 111) {
+            else if (msg.code == EngineOrder.PlayerFinishedId) {
                 engineOrder = GetEngineOrder<PlayerFinishedOrder>(msg.code, engineOrderMessage);
             }
             // An unknown code leaves engineOrder null, and that null is still passed to AddOrder.

@@ -90,7 +90,7 @@ public class ClientTable : Table
 
 	private void HandleUpdateResponse(Message message)
 	{
-		if (message.code == 200) {
+		if (message.code == Message.playerJoinedId) {
 			Debug.Log("playerJoinedMessage = " + message.message);
 			var playerJoinedMessage = JsonUtility.FromJson<PlayerJoinedMessage>(message.message);
 			GetHand(playerJoinedMessage.seatNo).Set(playerJoinedMessage.name);

@@ -47,8 +47,7 @@ public class GameEngine : MonoBehaviour
     public IOrderReceiver iOrderReceiver;
 
     /// <summary>
-    /// Not referenced in this class; the five-card first-defence limit is written as the literal 5
-    /// below.
+    /// The most cards a first bout may hold when rules.firstDefendFiveCards is on.
     /// </summary>
     const int nFirstDefCards = 5;
 
@@ -149,7 +148,7 @@ public class GameEngine : MonoBehaviour
         // ChangeStateOrder and a fresh message id.
         if (state == State.EndOfGame)
         {
-            SendOrder(109, 0, 0, new EndRoundOrder(State.EndOfGame, GetSeatNo(durak), epauletsAtack));
+            SendOrder(EngineOrder.EndRoundId, 0, 0, new EndRoundOrder(State.EndOfGame, GetSeatNo(durak), epauletsAtack));
         }
         else
         {
@@ -196,9 +195,9 @@ public class GameEngine : MonoBehaviour
         return startPlayers[seatNo];
     }
 
-    public void SendOrder(short type, float delayBefore, float DelayAfter, object order)
+    public void SendOrder(short type, float delayBefore, float delayAfter, object order)
     {
-        EngineOrder engineOrder = new EngineOrder(type, delayBefore, DelayAfter, order);
+        EngineOrder engineOrder = new EngineOrder(type, delayBefore, delayAfter, order);
         iOrderReceiver.AddOrder(engineOrder);
     }
 
@@ -241,7 +240,7 @@ public class GameEngine : MonoBehaviour
 
         // A copy of deck, so dealing from playPile never changes deck itself.
         playPile.cards = new List<Card>(deck);
-        SendOrder(100, 0, 0, new StartRoundOrder(playPile.cards));
+        SendOrder(EngineOrder.StartRoundId, 0, 0, new StartRoundOrder(playPile.cards));
 
         if (rules.isTrumpDiamonds)
         {
@@ -276,13 +275,13 @@ public class GameEngine : MonoBehaviour
                 }
             }
         }
-        SendOrder(101, 0, 0, new SetTrumpOrder(trump));
+        SendOrder(EngineOrder.SetTrumpId, 0, 0, new SetTrumpOrder(trump));
 
         for (int i = 0; i < players.Count; i++)
         {
             MoveCardToPlayer(players[i], Const.N_DEAL_CARDS);
         }
-        SendOrder(102, 0, 0, "");
+        SendOrder(EngineOrder.CheckReshuffleId, 0, 0, "");
 
         // First game, or no previous loser: the holder of the lowest trump opens. If nobody holds a
         // trump, cardId stays -1 and a random player opens.
@@ -316,12 +315,12 @@ public class GameEngine : MonoBehaviour
                 {
                     queue = players[random.Next(players.Count)];
                 }
-                SendOrder(104, 1, 1.5f, new ShowCardOrder(GetSeatNo(queue), cardId));
+                SendOrder(EngineOrder.ShowCardId, 1, 1.5f, new ShowCardOrder(GetSeatNo(queue), cardId));
             }
             else
             {
                 queue = players[random.Next(players.Count)];
-                SendOrder(104, 1, 1.5f, new ShowCardOrder(GetSeatNo(queue), -1));
+                SendOrder(EngineOrder.ShowCardId, 1, 1.5f, new ShowCardOrder(GetSeatNo(queue), -1));
             }
         }
         else
@@ -339,7 +338,7 @@ public class GameEngine : MonoBehaviour
             }
             if (trump == "")
             {
-                SendOrder(105, 0, 0.5f, null);
+                SendOrder(EngineOrder.SetStatusWithoutTrumpsId, 0, 0.5f, null);
             }
         }
         // The defender is always the seat after the attacker in players.
@@ -357,7 +356,7 @@ public class GameEngine : MonoBehaviour
         Debug.Log("Reshuffle, initiator = " + GetPlayer(seatNo).nickname + ", pause: " + pauseTime * 5);
         if (isReshuffle == false)
         {
-            SendOrder(103, 0, pauseTime * 5, new ReshuffleOrder(seatNo));
+            SendOrder(EngineOrder.ReshuffleId, 0, pauseTime * 5, new ReshuffleOrder(seatNo));
             StartNextGame();
             isReshuffle = true;
         }
@@ -370,7 +369,7 @@ public class GameEngine : MonoBehaviour
     private void NextRound(bool isBito)
     {
         Debug.Log("Next Round, isBito = " + isBito);
-        SendOrder(110, pauseTime, 0, "");
+        SendOrder(EngineOrder.PauseId, pauseTime, 0, "");
 
 
         isFirstBito = false;
@@ -459,7 +458,7 @@ public class GameEngine : MonoBehaviour
                     queue = GetNextPlayer(queue);
                 }
 
-                SendOrder(111, 0, 0, new PlayerFinishedOrder(GetSeatNo(players[i])));
+                SendOrder(EngineOrder.PlayerFinishedId, 0, 0, new PlayerFinishedOrder(GetSeatNo(players[i])));
                 players.RemoveAt(i);
             }
         }
@@ -572,7 +571,7 @@ public class GameEngine : MonoBehaviour
 		}
         // Each turn gets a new id. Only the reply with that id is accepted by the GameTurn
         // handlers, which drops stale or duplicate replies.
-        SendOrder(108, 0, 0, new ChangeStateOrder(true, state, GetSeatNo(queue), GetSeatNo(defender), isToBeAttacked, GetNextBrokerMsgId()));
+        SendOrder(EngineOrder.ChangeStateId, 0, 0, new ChangeStateOrder(true, state, GetSeatNo(queue), GetSeatNo(defender), isToBeAttacked, GetNextBrokerMsgId()));
     }
 
     public Card GetCard(Player player, int cardId)
@@ -640,7 +639,7 @@ public class GameEngine : MonoBehaviour
             MoveTurnToNextPlayer();
             lastAttacker = queue;
 
-            SendOrder(111, 0, 0, new PlayerFinishedOrder(GetSeatNo(_queue)));
+            SendOrder(EngineOrder.PlayerFinishedId, 0, 0, new PlayerFinishedOrder(GetSeatNo(_queue)));
             if (state != State.Fatality)
             {
                 state = State.Defence;
@@ -681,7 +680,7 @@ public class GameEngine : MonoBehaviour
         {
             if(attackPile.cards.Count - defPile.cards.Count < defender.cards.Count)
             {
-                if(rules.maxAtackSix == false || attackPile.cards.Count < 6)
+                if(rules.maxAtackSix == false || attackPile.cards.Count < Const.N_DEAL_CARDS)
                 { 
                     Debug.Log("noAtackIfPlayerTake: можно положить еще карты");
                     state = State.SecondAtack;
@@ -697,10 +696,10 @@ public class GameEngine : MonoBehaviour
         }
         // передать ход фаталольщиком, если все подкинули карт, которые он хочет
         else if (rules.maxAtackSix && attackPile.cards.Count == Const.N_DEAL_CARDS || attackPile.cards.Count == defPile.cards.Count + defender.cards.Count ||
-            isFirstBito && rules.firstDefendFiveCards && attackPile.cards.Count == 5)
+            isFirstBito && rules.firstDefendFiveCards && attackPile.cards.Count == nFirstDefCards)
         {
             Debug.Log("Нельзя больше подкидывать в Fatality");
-            SendOrder(110, pauseTime, 0, ""); // waiting for new screen
+            SendOrder(EngineOrder.PauseId, pauseTime, 0, ""); // waiting for new screen
             NextRound(false);
             Debug.Log("Нельзя больше подкидывать в Fatality - 2");
             return;
@@ -752,11 +751,11 @@ public class GameEngine : MonoBehaviour
         defender.cards.Remove(card);
         defPile.cards.Add(card);
         defAddress.Add(address);
-        SendOrder(107, 0, 0, new DefenceOrder(defender.id, card.id, address));
+        SendOrder(EngineOrder.DefenceId, 0, 0, new DefenceOrder(defender.id, card.id, address));
         // Defence is complete at the six-card cap, on an empty hand, or at five on the first bout
         // when that rule is on.
         if (rules.maxAtackSix && defPile.cards.Count == Const.N_DEAL_CARDS || defender.cards.Count == 0 || 
-            isFirstBito && rules.firstDefendFiveCards && defPile.cards.Count == 5)
+            isFirstBito && rules.firstDefendFiveCards && defPile.cards.Count == nFirstDefCards)
         {
             Debug.Log("Defence 1, defender.cards.Count = " + defender.cards.Count);
             state = State.ConfirmDefence; 
@@ -853,7 +852,7 @@ public class GameEngine : MonoBehaviour
         //If atack pile size == defenders deck size we do +1 action to automatically finish the turn
         //Or If player won't be able to atack in principle
         if (rules.noAtackIfPlayerTake || rules.maxAtackSix && attackPile.cards.Count == Const.N_DEAL_CARDS || attackPile.cards.Count == defender.cards.Count + defPile.cards.Count ||
-            isFirstBito && rules.firstDefendFiveCards && attackPile.cards.Count == 5)
+            isFirstBito && rules.firstDefendFiveCards && attackPile.cards.Count == nFirstDefCards)
         {
             // raund is over
             NextRound(false);
@@ -930,7 +929,7 @@ public class GameEngine : MonoBehaviour
             state = State.EndOfGame;
         }
         // durak may be null, which is sent as seat -1.
-        SendOrder(109, pauseTime, 0, new EndRoundOrder(state, GetSeatNo(durak), epauletsAtack)); // waiting for new screen
+        SendOrder(EngineOrder.EndRoundId, pauseTime, 0, new EndRoundOrder(state, GetSeatNo(durak), epauletsAtack)); // waiting for new screen
     }
 
     ////////////////////////
@@ -940,7 +939,7 @@ public class GameEngine : MonoBehaviour
     {
         sourcePile.cards.Remove(card);
         targetPile.cards.Add(card);
-        SendOrder(106, 0, pause, new MoveOrder(sourcePile.id, card.id, targetPile.id));
+        SendOrder(EngineOrder.MoveId, 0, pause, new MoveOrder(sourcePile.id, card.id, targetPile.id));
     }
 
     int GetNextBrokerMsgId()

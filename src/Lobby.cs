@@ -143,7 +143,7 @@ public class Lobby : PanelControl
     {
         isCheckedVersion = false;
 
-        gm.waitingPanel.Show(103);
+        gm.waitingPanel.Show(PanelWaiting.connectingToServerId);
         yield return StartCoroutine(SendCheckVersion(false));
         if (!isCheckedVersion)
         {
@@ -184,11 +184,11 @@ public class Lobby : PanelControl
             {
                 if (request.isNetworkError)
                 {
-                    gm.waitingPanel.Show(100);
+                    gm.waitingPanel.Show(PanelWaiting.noConnectionId);
                 }
                 else if (request.isHttpError)
                 {
-                    gm.waitingPanel.Show(101, request.error);
+                    gm.waitingPanel.Show(PanelWaiting.serverErrorId, request.error);
                 }
             }
         }
@@ -204,7 +204,7 @@ public class Lobby : PanelControl
             else
             {
                 Debug.Log("Wrong version");
-                gm.waitingPanel.Show(102);
+                gm.waitingPanel.Show(PanelWaiting.wrongVersionId);
             }
             isCheckedVersion = true;
         }
