@@ -68,16 +68,16 @@ public class MasterServer : NetworkManager
         NetworkServer.RegisterHandler(MsgType.Disconnect, OnServerDisconnect);
         NetworkServer.RegisterHandler(MsgType.Error, OnServerError);
 
-        NetworkServer.RegisterHandler(200, OnOpenLobbyMessage);
-        NetworkServer.RegisterHandler(201, OnCreateTableRequest);
-        NetworkServer.RegisterHandler(202, OnJoinTableRequest);
-        NetworkServer.RegisterHandler(204, OnCancelTableJoining);
-        NetworkServer.RegisterHandler(206, OnStartCustomGameRequest); 
-        NetworkServer.RegisterHandler(210, OnLeaveTable);
-        NetworkServer.RegisterHandler(212, OnTurn);
-        NetworkServer.RegisterHandler(214, OnDemandReshuffle);
-        NetworkServer.RegisterHandler(213, OnReceiveConfirm);
-        NetworkServer.RegisterHandler(211, OnClientReconnected);
+        NetworkServer.RegisterHandler(ClientMessage.OpenLobbyId, OnOpenLobbyMessage);
+        NetworkServer.RegisterHandler(ClientMessage.CreateTableRequestId, OnCreateTableRequest);
+        NetworkServer.RegisterHandler(ClientMessage.JoinTableRequestId, OnJoinTableRequest);
+        NetworkServer.RegisterHandler(ClientMessage.CancelTableJoiningId, OnCancelTableJoining);
+        NetworkServer.RegisterHandler(ClientMessage.StartCustomGameId, OnStartCustomGameRequest); 
+        NetworkServer.RegisterHandler(ClientMessage.LeaveTableId, OnLeaveTable);
+        NetworkServer.RegisterHandler(ClientMessage.TurnID, OnTurn);
+        NetworkServer.RegisterHandler(ClientMessage.DemandReshuffleId, OnDemandReshuffle);
+        NetworkServer.RegisterHandler(ClientMessage.RecieveConfirmId, OnReceiveConfirm);
+        NetworkServer.RegisterHandler(ClientMessage.ReconnectedID, OnClientReconnected);
 
         StartDefaultGame(20);
     }
@@ -155,7 +155,7 @@ public class MasterServer : NetworkManager
         }
         else
         {
-            netmsg.conn.Send(108, new ServerMessage.Empty());
+            netmsg.conn.Send(ServerMessage.ReconnectFailedId, new ServerMessage.Empty());
         }
     }
 
@@ -189,7 +189,7 @@ public class MasterServer : NetworkManager
         }
         else
         {
-            netmsg.conn.Send(107, new ServerMessage.Empty());
+            netmsg.conn.Send(ServerMessage.WrongVersionId, new ServerMessage.Empty());
         }
     }
 
@@ -247,7 +247,7 @@ public class MasterServer : NetworkManager
         var msg = new ServerMessage.TableJoined();
         msg.isJoined = success;
         msg.tableId = tableId;
-        conn.Send(103, msg);
+        conn.Send(ServerMessage.TableJoinedId, msg);
     }
 
     void OnCancelTableJoining(NetworkMessage netmsg)
@@ -331,7 +331,7 @@ public class MasterServer : NetworkManager
         {
             var responseMessage = new ServerMessage.LeaveConfirm();
             responseMessage.isDisconnectByTimeout = false;
-            netmsg.conn.Send(106, responseMessage);
+            netmsg.conn.Send(ServerMessage.LeaveConfirmId, responseMessage);
         }
     }
 

@@ -81,7 +81,7 @@ public class OpenTable : MonoBehaviour {
 			ServerMessage.EnableStartCustomGame msgToSend = new ServerMessage.EnableStartCustomGame();
 			if(joinedPlayers.Count == 1) msgToSend.isEnable = false;
 			else if(joinedPlayers.Count >= 2) msgToSend.isEnable = true;
-			joinedPlayers[0].conn.Send(105, msgToSend);
+			joinedPlayers[0].conn.Send(ServerMessage.EnableStartCustomGameId, msgToSend);
 		}
 	}
 
@@ -137,7 +137,7 @@ public class OpenTable : MonoBehaviour {
 		foreach(JoinedPlayer player in joinedPlayers) {
 			// JoinedPlayer is inform to cleints, it contains nPlayers, table state, occupied seats
 			// instead of having no state.
-			player.conn.Send(104, msgToSend);
+			player.conn.Send(ServerMessage.TableStateId, msgToSend);
 		} 
 	}
 
@@ -169,7 +169,7 @@ public class OpenTable : MonoBehaviour {
 		foreach(NetworkConnection conn in MasterServer.instance.lobbyPlayers) {
 			// joinedplayers is to inform clients of seat state, n players, and game state.
 			// so it is not required to save option
-			conn.Send(104, msgToSend); 
+			conn.Send(ServerMessage.TableStateId, msgToSend); 
 		}
 	}
 
@@ -182,6 +182,6 @@ public class OpenTable : MonoBehaviour {
 		msgToSend.password = password;
 		if(defaultType == -1) msgToSend.isDefault = false;
 		else msgToSend.isDefault = true;
-		conn.Send(101, msgToSend);
+		conn.Send(ServerMessage.TableListId, msgToSend);
 	}
 }

@@ -213,7 +213,7 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
             cards[i] = playPile[i];
         }
         msg.playPile = cards;
-        SendRegistredMessage(msg.msgNo, 110, msg);
+        SendRegistredMessage(msg.msgNo, ServerMessage.StartRoundId, msg);
     }
 
     //-----------------------------------------------------------------------
@@ -224,7 +224,7 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
         ServerMessage.SetTrump msg = new ServerMessage.SetTrump();
         msg.msgNo = GetMsgNo();
         msg.trump = _trump;
-        SendRegistredMessage(msg.msgNo, 115, msg);
+        SendRegistredMessage(msg.msgNo, ServerMessage.SetTrumpId, msg);
     }
 
     //-----------------------------------------------------------------------
@@ -236,7 +236,7 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
         {
             ServerMessage.EmptyWithNo msg = new ServerMessage.EmptyWithNo();
             msg.msgNo = GetMsgNo();
-            SendRegistredMessage(msg.msgNo, 116, msg);
+            SendRegistredMessage(msg.msgNo, ServerMessage.CheckReshuffleId, msg);
         }
     }
 
@@ -250,7 +250,7 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
 
         // Confirms receipt to the requesting player and hands the demand to the engine with the
         // player's seat; the engine's Reshuffle order then goes to every player.
-        player.conn.Send(129, confirm);
+        player.conn.Send(ServerMessage.ReceiveMessageConfirmId, confirm);
         gameEngine.Reshuffle(remotePlayers.IndexOf(player));
     }
 
@@ -261,7 +261,7 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
     {
         ServerMessage.Reshuffle msg = new ServerMessage.Reshuffle();
         msg.msgNo = GetMsgNo();
-        SendRegistredMessage(msg.msgNo, 117, msg);
+        SendRegistredMessage(msg.msgNo, ServerMessage.ReshuffleId, msg);
     }
 
     //-----------------------------------------------------------------------
@@ -274,7 +274,7 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
         msg.msgNo = GetMsgNo();
         msg.playerId = playerId;
         msg.cardId = cardId;
-        SendRegistredMessage(msg.msgNo, 118, msg);
+        SendRegistredMessage(msg.msgNo, ServerMessage.ShowCardId, msg);
     }
 
     //-----------------------------------------------------------------------
@@ -284,7 +284,7 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
     {
         ServerMessage.EmptyWithNo msg = new ServerMessage.EmptyWithNo();
         msg.msgNo = GetMsgNo();
-        SendRegistredMessage(msg.msgNo, 119, msg);
+        SendRegistredMessage(msg.msgNo, ServerMessage.SetStatusWithoutTrumpsId, msg);
     }
 
     //-----------------------------------------------------------------------
@@ -297,7 +297,7 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
         msg.sourcePileId = sourcePileId;
         msg.cardId = cardId;
         msg.targetPileId = targetPileId;
-        SendRegistredMessage(msg.msgNo, 111, msg);
+        SendRegistredMessage(msg.msgNo, ServerMessage.MoveId, msg);
     }
 
     //-----------------------------------------------------------------------
@@ -310,7 +310,7 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
         msg.sourcePileId = sourcePileId;
         msg.cardId = cardId;
         msg.address = address;
-        SendRegistredMessage(msg.msgNo, 120, msg);
+        SendRegistredMessage(msg.msgNo, ServerMessage.DefenceId, msg);
     }
 
     //-----------------------------------------------------------------------
@@ -378,7 +378,7 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
                 ServerMessage.TimeoutCountdown msg = new ServerMessage.TimeoutCountdown();
                 msg.time = leftTime;
                 msg.msgNo = GetMsgNo();
-                SendRegistredMessage(msg.msgNo, 114, msg);
+                SendRegistredMessage(msg.msgNo, ServerMessage.TimeoutCountdownId, msg);
             }
 
             yield return new WaitForSeconds(1);
@@ -544,7 +544,7 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
             confirmMsg.isConfirmed = false;
         }
 
-        remotePlayer.conn.Send(129, confirmMsg);
+        remotePlayer.conn.Send(ServerMessage.ReceiveMessageConfirmId, confirmMsg);
         if (confirmMsg.isConfirmed)
         {
             HandTurnToEngine(msg);
@@ -625,6 +625,6 @@ public class ServerTable : MonoBehaviour, ITable, IOrderReceiver
         ServerMessage.PlayerRemovedByTimeout msg = new ServerMessage.PlayerRemovedByTimeout();
         msg.playerId = playerId;
         msg.msgNo = GetMsgNo();
-        SendRegistredMessage(msg.msgNo, 128, msg);
+        SendRegistredMessage(msg.msgNo, ServerMessage.PlayerRemovedByTimeoutId, msg);
     }
 }
