@@ -45,7 +45,7 @@ public class ClientTable : Table
 		{
 			if (pauseNextUpdate)
 			{
-				yield return new WaitForSeconds((float) 1);
+				yield return new WaitForSeconds(1);
 				pauseNextUpdate = false;
 			}
 			yield return GetNextMessage();
@@ -100,10 +100,6 @@ public class ClientTable : Table
     public void StartGame(ServerMessage.StartGame msg)
     {
         Initialize();
-        List<Player> players = new List<Player>();
-        for (int i = 0; i < players.Count; i++)
-        {
-        }
         GameManager.instance.OpenGameboard();
 
         rules = JsonUtility.FromJson<Rules>(msg.rules);

@@ -500,7 +500,7 @@ public class Table : MonoBehaviour
         {
             return;
         }
-        CardSetControl set = atackSet.cardControls.Contains(tempCard) ? (CardSetControl)atackSet : defSet;
+        CardSetControl set = atackSet.cardControls.Contains(tempCard) ? atackSet : defSet;
         set.Move(tempCard, hands[0]);
         tempCard = null;
         humanControl.SetPlayerTurn();
