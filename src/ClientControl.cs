@@ -62,11 +62,9 @@ public class ClientControl : MyMonoBehaviour {
         string jsonString = JsonUtility.ToJson(new NextMessageRequest(roomId, nextMsgId));
         byte[] body = Encoding.UTF8.GetBytes(jsonString);
         UnityWebRequest request = new UnityWebRequest(Const.SITE_ADDRESS + "room/update", "POST");
-        UploadHandlerRaw uH = new UploadHandlerRaw(body);
-        request.uploadHandler = uH;
+        request.uploadHandler = new UploadHandlerRaw(body);
         request.SetRequestHeader("Content-Type", "application/json");
-        DownloadHandlerBuffer dH = new DownloadHandlerBuffer();
-        request.downloadHandler = dH;
+        request.downloadHandler = new DownloadHandlerBuffer();
         yield return request.SendWebRequest();
         if (request.isNetworkError || request.isHttpError) {
             Debug.Log(request.error);
@@ -170,11 +168,9 @@ public class ClientControl : MyMonoBehaviour {
         Debug.Log("Leave: " + jsonString);
         byte[] body = Encoding.UTF8.GetBytes(jsonString);
         UnityWebRequest request = new UnityWebRequest(Const.SITE_ADDRESS + "room/leave", "POST");
-        UploadHandlerRaw uH = new UploadHandlerRaw(body);
-        request.uploadHandler = uH;
+        request.uploadHandler = new UploadHandlerRaw(body);
         request.SetRequestHeader("Content-Type", "application/json");
-        DownloadHandlerBuffer dH = new DownloadHandlerBuffer();
-        request.downloadHandler = dH;
+        request.downloadHandler = new DownloadHandlerBuffer();
         yield return request.SendWebRequest();
         if (request.isNetworkError) {
             Debug.Log("request.isNetworkError");
@@ -203,11 +199,9 @@ public class ClientControl : MyMonoBehaviour {
         string jsonString = JsonUtility.ToJson(turnCommand);
         byte[] body = Encoding.UTF8.GetBytes(jsonString);
         UnityWebRequest request = new UnityWebRequest(Const.SITE_ADDRESS + "room/turn", "POST");
-        UploadHandlerRaw uH = new UploadHandlerRaw(body);
-        request.uploadHandler = uH;
+        request.uploadHandler = new UploadHandlerRaw(body);
         request.SetRequestHeader("Content-Type", "application/json");
-        DownloadHandlerBuffer dH = new DownloadHandlerBuffer();
-        request.downloadHandler = dH;
+        request.downloadHandler = new DownloadHandlerBuffer();
         yield return request.SendWebRequest();
         if (request.isNetworkError) {
             Debug.Log("request.isNetworkError");
