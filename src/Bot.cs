@@ -314,15 +314,15 @@ public class Bot : MonoBehaviour, IPlayerControl
 
             // Score step: index in Const.RANKS plus one, minus 10 for a trump. Example: index 3
             // gives +4 as a non-trump and -6 as a trump, so spending trumps lowers the score.
-            int num = System.Array.IndexOf(Const.RANKS, matchCards[j].rank) + 1;
+            int rankCost = System.Array.IndexOf(Const.RANKS, matchCards[j].rank) + 1;
 
             if (matchCards[j].suit != gameEngine.trump)
             {
-                values[j] += num;
+                values[j] += rankCost;
             }
             else
             {
-                values[j] += num - 10;
+                values[j] += rankCost - 10;
             }
 
             clonDefCards.Add(matchCards[j]);
@@ -900,15 +900,15 @@ public class Bot : MonoBehaviour, IPlayerControl
                 // Each branch starts from its parent's score, so scores add up along a path.
                 values.Add(previousValue);
 
-                int num = System.Array.IndexOf(Const.RANKS, matchCards[it].rank) + 1;
+                int rankCost = System.Array.IndexOf(Const.RANKS, matchCards[it].rank) + 1;
 
                 if (matchCards[it].suit != gameEngine.trump)
                 {
-                    values[it] += num;
+                    values[it] += rankCost;
                 }
                 else
                 {
-                    values[it] += num - 10;
+                    values[it] += rankCost - 10;
                 }
 
                 bool isTransfer = false;
@@ -1159,12 +1159,6 @@ public class Bot : MonoBehaviour, IPlayerControl
             {
                 minCard = cards[i];
             }
-        }
-
-        string x = "";
-        for (int i = 0; i < cards.Count; i++)
-        {
-            x += "," + cards[i].index;
         }
 
         return minCard;

@@ -118,10 +118,10 @@ public class CardControl : MyMonoBehaviour, IBeginDragHandler, IDragHandler, IEn
 
         // Animation speed settings 0 and 1 map to 1500 and 2000, and any other value, including
         // unknown ones, maps to 2500.
-        int x = PlayerPrefs.GetInt(Key.animationSpeed);
-        if (x == 0)
+        int speed = PlayerPrefs.GetInt(Key.animationSpeed);
+        if (speed == 0)
             return 1500;
-        else if (x == 1)
+        else if (speed == 1)
             return 2000;
         else
             return 2500;
